@@ -1,0 +1,49 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+
+namespace Windows_Game_2010_01_23
+{
+    public class KeyCyclop : RedCyclop
+    {
+        public KeyCyclop(ContentManager Content) : base(Content) { setup_attributes(); }
+        public KeyCyclop(ContentManager Content, float scale) : base(Content, scale) { setup_attributes(); }
+        public KeyCyclop(ContentManager Content, Vector3 position) : base(Content, position) { setup_attributes(); }
+        public KeyCyclop(ContentManager Content, Vector3 position, float scale) : base(Content, position, scale) { setup_attributes(); }
+
+        private void setup_attributes()
+        {
+            float health_points = 160;
+            float mass = 1440;
+            float scale = 1;
+            float alpha = 0; 
+
+            set_attributes(new Attributes(health_points, mass, scale, alpha));
+        }
+
+        /// <summary>
+        /// Tasks are cleared before the base die so none of them run after death. A portal is
+        /// spawned where the cyclop died: on a wrapped map it goes into the sub-map that holds the
+        /// cyclop, at its local position.
+        /// </summary>
+        public override void die()
+        {
+            clear_tasks();
+            base.die();
+
+            Portal portal = new Portal();
+            if (get_map() is WrappedMap)
+            {
+                WrappedMap wrapped_map = get_map() as WrappedMap;
+                string wrapped_map_name = wrapped_map.get_singleton_wrapped_map_name(this);
+                Vector2 local_position = wrapped_map.get_local_map_position(this);
+
+                wrapped_map.mark_to_spawn(portal, wrapped_map_name, local_position);
+            }
+            else
+            {
+                // On a plain map the portal gets no map name and a zero position.
+                get_map().mark_to_spawn(portal, null, Vector2.Zero);
+            }
+        }
+    }
+}
