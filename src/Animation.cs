@@ -310,9 +310,10 @@ namespace Windows_Game_2010_01_23
                 this.m_rotation_about_planar_rotation_direction = vertical_rotation_animation_info;
             }
 
-            public void set_frame_duration(float seconds)
+            public Info set_frame_duration(float seconds)
             {
                 this.m_frame_duration = seconds;
+                return this;
             }
 
             public float get_frame_duration()
@@ -406,13 +407,14 @@ namespace Windows_Game_2010_01_23
                 return m_attachments;
             }
 
-            public virtual void add_attachment(AnimationAttachment.Info attachment)
+            public virtual Info add_attachment(AnimationAttachment.Info attachment)
             {
                 if (m_attachments == null)
                 {
                     m_attachments = new AnimationAttachment.Info.Collection();
                 }
                 m_attachments.Add(attachment);
+                return this;
             }
 
             public bool has_attachments()

@@ -1,4 +1,5 @@
 using Microsoft.Xna.Framework;
+using Windows_Game_2010_01_23.SceneGraph;
 
 namespace Windows_Game_2010_01_23
 {

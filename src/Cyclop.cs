@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Windows_Game_2010_01_23
@@ -237,7 +236,7 @@ namespace Windows_Game_2010_01_23
             Action.State action_state1 = get_action_state();
             switch (action_state1)
             {
-                case Action.State.Neutral:
+                case Action.State.Idle:
                     {
                         // Leaving Neutral-free actions can leave a damaging volume set, so it is
                         // cleared before a new decision.

@@ -37,8 +37,8 @@ namespace Windows_Game_2010_01_23
             // fps is the inverse of the last frame's game time, e.g. a frame of 0.016 s shows
             // 62.5.
             string FPSText = "fps: " + string.Format("{0,16:0.0000000}", (1 / gameTime.ElapsedGameTime.TotalSeconds));
-            string TotalTimeText = "total time: " + gameTime.TotalRealTime;
-            string ElapsedTimeText = "elapsed time: " + gameTime.ElapsedRealTime;
+            string TotalTimeText = "total time: " + gameTime.TotalGameTime;
+            string ElapsedTimeText = "elapsed time: " + gameTime.ElapsedGameTime;
             
             TotalTimeTextSize = spriteFont.MeasureString(TotalTimeText);
             textPosition = new Vector2(GraphicsDevice.Viewport.Width - TotalTimeTextSize.X, GraphicsDevice.Viewport.Height - TotalTimeTextSize.Y);

@@ -4,8 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using StaTics_Isospin_Physics;
-using StaTics_Isospin_Physics.Source.StaticClasses;
 
 namespace Windows_Game_2010_01_23
 {

@@ -8,6 +8,8 @@ namespace Windows_Game_2010_01_23
     /// </summary>
     public static class MathExt
     {
+        public const float PI_OVER_2 = MathHelper.PiOver2;
+
         /// <summary>
         /// Rounds halves upward, so 2.5 gives 3 and -2.5 gives -2, not the banker's result of 2 for
         /// 2.5.

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
@@ -34,8 +33,7 @@ namespace Windows_Game_2010_01_23
         {
             // Wrap addressing lets model texture coordinates outside 0..1 tile instead of being
             // clamped.
-            Global.get_graphics_device().SamplerStates[0].AddressU = TextureAddressMode.Wrap;
-            Global.get_graphics_device().SamplerStates[0].AddressV = TextureAddressMode.Wrap;
+            Global.get_graphics_device().SamplerStates[0] = SamplerState.LinearWrap;
         }
 
         private Matrix get_rotation_matrix(
@@ -83,8 +81,7 @@ namespace Windows_Game_2010_01_23
 
                 // SpriteBatch turns depth buffering off, so it has to be turned back on for the
                 // meshes to hide their own back faces correctly.
-                Global.get_graphics_device().RenderState.DepthBufferEnable = true;
-                Global.get_graphics_device().RenderState.AlphaTestEnable = false;
+                Global.get_graphics_device().DepthStencilState = DepthStencilState.Default;
 
                 Draw(camera, position, depth, rotation_about_y, rotation_about_z, scale, alpha);
 

@@ -957,8 +957,8 @@ namespace Windows_Game_2010_01_23
             collision_volume.set_damage(30.0f);
             collision_volume.set_knock_back_distance(70.0f);
             collision_volume.set_knock_back_speed(800.0f);
-            parallel_cylinder = new ParallelCylinder(internal_radius: 70.0f, 
-                height: 0.0f, offset: Vector3.Zero);
+            parallel_cylinder = new ParallelCylinder(radius: 70.0f, 
+                height: 0.0f, origin: Vector3.Zero);
             collision_volume.add(parallel_cylinder);
             tangible_attachment_info.set_damaging_volume(collision_volume);
             animation_attachment_info_animation.add_attachment(tangible_attachment_info);
@@ -1012,8 +1012,8 @@ namespace Windows_Game_2010_01_23
             collision_volume.add_audio(new AudioCue("Small Fireball"));
             collision_volume.set_knock_back_distance(125.0f);
             collision_volume.set_knock_back_speed(800.0f);
-            parallel_cylinder = new ParallelCylinder(internal_radius: 100.0f, 
-                height: 0.0f, offset: Vector3.Zero);
+            parallel_cylinder = new ParallelCylinder(radius: 100.0f, 
+                height: 0.0f, origin: Vector3.Zero);
             collision_volume.add(parallel_cylinder);
             tangible_attachment_info.set_damaging_volume(collision_volume);
             animation_attachment_info_animation.add_attachment(tangible_attachment_info);
@@ -1067,8 +1067,8 @@ namespace Windows_Game_2010_01_23
             collision_volume.add_audio(new AudioCue("Small Fireball"));
             collision_volume.set_knock_back_distance(250.0f);
             collision_volume.set_knock_back_speed(800.0f);
-            parallel_cylinder = new ParallelCylinder(internal_radius: 80.0f, 
-                height: 0.0f, offset: Vector3.Zero);
+            parallel_cylinder = new ParallelCylinder(radius: 80.0f, 
+                height: 0.0f, origin: Vector3.Zero);
             collision_volume.add(parallel_cylinder);
             tangible_attachment_info.set_damaging_volume(collision_volume);
             animation_attachment_info_animation.add_attachment(tangible_attachment_info);

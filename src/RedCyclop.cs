@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using StaTics_Isospin_Physics;
+using Windows_Game_2010_01_23.SceneGraph;
 
 namespace Windows_Game_2010_01_23
 {
@@ -92,8 +91,8 @@ namespace Windows_Game_2010_01_23
 
             // Every state shares the same keyframe info, so the orb attachments stay on in all of
             // them.
-            add_animation(Sprite.Animation.State.Idle, mNoAnimInfo);
-            add_animation(Sprite.Animation.State.Running, mNoAnimInfo);
+            add_animation(Animation.State.Idle, mNoAnimInfo);
+            add_animation(Animation.State.Running, mNoAnimInfo);
             add_animation(Animation.State.Countering, mNoAnimInfo);
             add_animation(Animation.State.Dashing, mNoAnimInfo);
 
@@ -136,7 +135,7 @@ namespace Windows_Game_2010_01_23
 
             switch (action_state)
             {
-                case Action.State.None:
+                case Action.State.Idle:
 
                     clear_damaging_volume();
 
@@ -550,7 +549,7 @@ namespace Windows_Game_2010_01_23
                 // Change orb scale
                 foreach (Sprite orb in mOrbs)
                 {
-                    LinkedListNode<Sprite> node = orb.get_children().First;
+                    LinkedListNode<Node> node = orb.get_children().First;
 
                     if (node.Value is Tangible)
                     {
@@ -616,7 +615,7 @@ namespace Windows_Game_2010_01_23
                     // Change orb scale
                     foreach (Sprite orb in mOrbs)
                     {
-                        LinkedListNode<Sprite> node = orb.get_children().First;
+                        LinkedListNode<Node> node = orb.get_children().First;
 
                         if (node.Value is Tangible)
                         {

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
@@ -28,6 +27,10 @@ namespace Windows_Game_2010_01_23
             {
                 m_bounded_value_manager = new BoundedValueManager(lower_bound_angle, upper_bound_angle);
                 m_bounded_value_manager.set_speed(0.1f);
+            }
+
+            public Info(float angle) : this(angle, angle)
+            {
             }
 
             public Info(IBoundedValueManager boundedValueManager)

@@ -3,10 +3,8 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 
 namespace Windows_Game_2010_01_23
 {
@@ -42,7 +40,7 @@ namespace Windows_Game_2010_01_23
 			{
 				// Only the standing state decides anything; every other state leaves the current
 				// action running.
-				case Action.State.Standing:
+				case Action.State.Idle:
 					{
 						clear_damaging_volume();
 						// Try to point toward the target.

@@ -4,10 +4,8 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using StaTics_Isospin_Physics;
 
 namespace Windows_Game_2010_01_23
 {
@@ -63,8 +61,8 @@ namespace Windows_Game_2010_01_23
             Animation.Info mNoAnimInfo = new Animation.Info(0, 0, false);
             add_animation(Animation.State.Ducking, mNoAnimInfo); // used like "Down"
 
-            add_animation(Sprite.Animation.State.Idle, mNoAnimInfo);
-            add_animation(Sprite.Animation.State.Delaying, mNoAnimInfo);
+            add_animation(Animation.State.Idle, mNoAnimInfo);
+            add_animation(Animation.State.Delaying, mNoAnimInfo);
 
             mActions = new Dictionary<Action.State, BasicActionInfoSeries>();
             mActions.Add(Action.State.Ducking, create_rebirth_action_series()); // orbs expand, and then come back in when enemy comes back
@@ -86,7 +84,7 @@ namespace Windows_Game_2010_01_23
 
             switch (action_state)
             {
-                case Action.State.None:
+                case Action.State.Idle:
 
                     // Within 350 units (scaled), rebirth always starts; there is no random chance
                     // here.

@@ -31,6 +31,12 @@ namespace Windows_Game_2010_01_23
             {
             }
 
+            public new Info set_frame_duration(float seconds)
+            {
+                base.set_frame_duration(seconds);
+                return this;
+            }
+
             public CollisionVolume get_damaging_volume()
             {
                 return this.m_damaging_volume;

@@ -6,7 +6,6 @@ using Windows_Game_2010_01_23.SceneGraph;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Windows_Game_2010_01_23.Graphics2D;
 
 namespace Windows_Game_2010_01_23
 {
@@ -564,22 +563,22 @@ namespace Windows_Game_2010_01_23
                                     bPositionCollisions.Add(bRepresentative);
 
                                     aHitB = Collidable.handle_damaging_collision(a.Value.SpriteObj, b.Value.SpriteObj,
-                                        aEquivPositions, bPositionCollisions);
+                                        aEquivPositions, bPositionCollisions, 1.0f, 1.0f);
 
                                     // Damage is tested in both directions, so either side can hurt
                                     // the other in the same check.
                                     bHitA = Collidable.handle_damaging_collision(b.Value.SpriteObj, a.Value.SpriteObj,
-                                        bPositionCollisions, aEquivPositions);
+                                        bPositionCollisions, aEquivPositions, 1.0f, 1.0f);
                                 }
                                 else
                                 {
                                     bEquivPositions = b.Value.GetEquivPositions(mapInfo.RowColCoord);
 
                                     aHitB = Collidable.handle_damaging_collision(a.Value.SpriteObj, b.Value.SpriteObj,
-                                        aPositionCollisions, bEquivPositions);
+                                        aPositionCollisions, bEquivPositions, 1.0f, 1.0f);
 
                                     bHitA = Collidable.handle_damaging_collision(b.Value.SpriteObj, a.Value.SpriteObj,
-                                        bEquivPositions, aPositionCollisions);
+                                        bEquivPositions, aPositionCollisions, 1.0f, 1.0f);
                                 }
 
                                 // After any hit between a and b, the remaining placements of b are
@@ -728,7 +727,7 @@ namespace Windows_Game_2010_01_23
             List<SingletonWrappedMap.MapRegionInfo> virtualMapInfos = srcObj.Map.GetNeighborMapRegionInfos();
 
             // just need to determine one of the (0,0) rowCol coords
-            Vector3Collection targetEquivPositions = targetObj.GetEquivPositions(new SingletonWrappedMap.RowCol(0, 0));
+            Vector3Collection targetEquivPositions = targetObj.GetEquivPositions(new WrappedMap.RowCol(0, 0));
 
             Vector3 result = src.get_position();
             float minDist = float.MaxValue;
