@@ -93,6 +93,11 @@ namespace Windows_Game_2010_01_23
             // Create a new SpriteBatch, which can be used to draw textures.
             sprite_batch = new SpriteBatch(GraphicsDevice);
 
+            // Show the frame rate in the bottom-right corner.
+            FPS fps = new FPS(this);
+            fps.LoadSpriteBatch(sprite_batch);
+            Components.Add(fps);
+
             // Initialize audio.
             string audio_directory = @"Content\Audio\";
             m_audio_engine = new AudioEngine(audio_directory + "Audio.xgs");

@@ -434,7 +434,7 @@ namespace Windows_Game_2010_01_23
                             m_texture,
                             position + position_offset,
                             m_draw_region,
-                            new Color(Color.White, Alpha),
+                            Color.White * Alpha,
                             m_apply_rotation? planar_rotation : 0.0f,
                             Vector2.Zero,
                             scale * vertical_rotation_scale_offset,
