@@ -199,6 +199,10 @@ namespace Windows_Game_2010_01_23
             clear_damaging_volume();
 
             reset_states();
+
+            // A cancelled jump lands at once, as Action.process_fall lands it.
+            set_position_z(0);
+            set_move_direction_z(0);
         }
 
         /// <summary>

@@ -132,7 +132,7 @@ namespace Windows_Game_2010_01_23
                         if (orbs.First().get_fundamental_position().X > 240)
                         {
                             String[] maps = new String[1];
-                            maps[0] = "Content\\Level2\\Level2_Map1.xml";
+                            maps[0] = "Content/Level2/Level2_Map1.xml";
                             List<TiledMap> tileMaps = new List<TiledMap>();
                             foreach (String mapPath in maps)
                             {

@@ -781,11 +781,11 @@ namespace Windows_Game_2010_01_23
             // Create test map 
             string[] map_paths =
             {
-                @"Content\Level1\Level1_Map1.xml",
-                @"Content\Level1\Level1_Map2.xml",
-                @"Content\Level1\Level1_Map3.xml",
-                @"Content\Level1\Level1_Map4.xml",
-                @"Content\Level1\Level1_Map5.xml",
+                @"Content/Level1/Level1_Map1.xml",
+                @"Content/Level1/Level1_Map2.xml",
+                @"Content/Level1/Level1_Map3.xml",
+                @"Content/Level1/Level1_Map4.xml",
+                @"Content/Level1/Level1_Map5.xml",
             };
             
             // Load the map content.
