@@ -74,15 +74,23 @@ namespace Windows_Game_2010_01_23.Tests
         }
 
         /// <summary>
-        /// Runs Game1.Update for the given number of 60 Hz frames.
+        /// Runs Game1.Update and Draw for the given number of 60 Hz frames.
         /// </summary>
         public static void frames(Game1 game, int count)
         {
             MethodInfo update = typeof(Game1).GetMethod("Update", ALL);
+            MethodInfo draw = typeof(Game1).GetMethod("Draw", ALL);
             for (int i = 0; i < count; ++i)
             {
                 s_total += TimeSpan.FromSeconds(1 / 60.0);
-                update.Invoke(game, new object[] { new GameTime(s_total, TimeSpan.FromSeconds(1 / 60.0)) });
+                object[] game_time = { new GameTime(s_total, TimeSpan.FromSeconds(1 / 60.0)) };
+                update.Invoke(game, game_time);
+                draw.Invoke(game, game_time);
+                // Presenting now and then keeps the driver from piling up the frames' drawing.
+                if (i % 10 == 9)
+                {
+                    game.GraphicsDevice.Present();
+                }
             }
         }
 
@@ -118,23 +126,30 @@ namespace Windows_Game_2010_01_23.Tests
         }
 
         /// <summary>
-        /// Does what Player.update_controls does for a new press of the nth binding of a mouse
-        /// button, counted from 0.
+        /// Does what Player.update_controls does for a new press of a mouse button: every action
+        /// bound to it is asked to start, and their combo indices decide which one runs.
         /// </summary>
-        public static void click(Game1 game, Control.CombinationInputs.MouseButtons button, int nth)
+        public static void click(Game1 game, Control.CombinationInputs.MouseButtons button)
         {
             Player player = get<Player>(game, "player_1");
             OrderedList<Control.CombinationInputs> inputs =
                 get<OrderedList<Control.CombinationInputs>>(get<Control>(player, "m_control"), "m_input_combinations");
             for (int i = 0; i < inputs.Count; ++i)
             {
-                if (inputs[i].get_mouse_buttons().Contains(button) && nth-- == 0)
+                if (inputs[i].get_mouse_buttons().Contains(button))
                 {
                     player.get_character().execute_action(i, Control.CallState.NEW);
-                    return;
                 }
             }
-            throw new ArgumentException("no such binding");
+        }
+
+        /// <summary>
+        /// Puts the mouse cursor over a world position, as seen through the current camera.
+        /// </summary>
+        public static void aim(Vector2 world_position)
+        {
+            Vector2 screen = Global.get_camera_info().get_transformed_position(world_position);
+            Mouse.SetPosition((int)screen.X, (int)screen.Y);
         }
 
         /// <summary>
@@ -142,6 +157,12 @@ namespace Windows_Game_2010_01_23.Tests
         /// </summary>
         public static GameWrappedMap start_level_1(Game1 game)
         {
+            // A level is left only through the player's death, which brings a new player and the
+            // menu.
+            if (get<Player>(game, "player_1").get_character().get_attributes() != null)
+            {
+                Game1.player_1_character.get_attributes().set_health(0);
+            }
             Game1.set_root_node(game.launch_game_menu());
             frames(game, 1);
             ((GraphicalElement)root(game)).ActivateClickEvent(430, 490);
