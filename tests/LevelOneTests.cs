@@ -251,11 +251,15 @@ namespace Windows_Game_2010_01_23.Tests
             Play.seconds(m_game, 4.8f);
             Assert.Empty(on_map<Cyclop>().Where(cyclop => !(cyclop is StoneKeyCyclop)));
 
-            Play.seconds(m_game, 0.3f);
-            Cyclop[] wave = on_map<Cyclop>().Where(cyclop => !(cyclop is StoneKeyCyclop)).ToArray();
+            Cyclop[] wave = { };
+            for (int i = 0; i < 30 && wave.Length == 0; ++i)
+            {
+                Play.frames(m_game, 1);
+                wave = on_map<Cyclop>().Where(cyclop => !(cyclop is StoneKeyCyclop)).ToArray();
+            }
             Assert.Equal(3, wave.Length);
             Assert.All(wave, cyclop => Assert.InRange(
-                Vector2.Distance(m_level.get_local_map_position(cyclop), m_level.get_local_map_position(m_player)), 390, 860));
+                Vector2.Distance(m_level.get_local_map_position(cyclop), m_level.get_local_map_position(m_player)), 395, 855));
 
             Play.seconds(m_game, 12);
             Assert.True(m_player.get_attributes().get_health() < 500);
