@@ -249,7 +249,7 @@ namespace Windows_Game_2010_01_23.Tests
         public void three_cyclops_come_five_seconds_after_the_start_and_hurt_the_player()
         {
             Play.seconds(m_game, 4.8f);
-            Assert.Empty(on_map<Cyclop>().Where(cyclop => !(cyclop is StoneKeyCyclop)));
+            Assert.DoesNotContain(on_map<Cyclop>(), cyclop => !(cyclop is StoneKeyCyclop));
 
             Cyclop[] wave = { };
             for (int i = 0; i < 30 && wave.Length == 0; ++i)
