@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Windows_Game_2010_01_23;
-using Windows_Game_2010_01_23.SceneGraph;
 using Xunit;
 using MouseButtons = Windows_Game_2010_01_23.Control.CombinationInputs.MouseButtons;
 
