@@ -250,15 +250,20 @@ namespace Windows_Game_2010_01_23.Tests
             Play.seconds(m_game, 4.8f);
             Assert.DoesNotContain(on_map<Cyclop>(), cyclop => !(cyclop is StoneKeyCyclop));
 
-            Cyclop[] wave = { };
-            for (int i = 0; i < 30 && wave.Length == 0; ++i)
+            // A wave is queued at the end of a frame and joins the map on the next one.
+            List<WrappedMap.SpawnObject> spawns = Play.get<List<WrappedMap.SpawnObject>>(m_level, "mSpawnList");
+            for (int i = 0; i < 30 && !spawns.Any(spawn => spawn.Sprite is Cyclop); ++i)
             {
                 Play.frames(m_game, 1);
-                wave = on_map<Cyclop>().Where(cyclop => !(cyclop is StoneKeyCyclop)).ToArray();
             }
+            WrappedMap.SpawnObject[] wave = spawns.Where(spawn => spawn.Sprite is Cyclop).ToArray();
             Assert.Equal(3, wave.Length);
-            Assert.All(wave, cyclop => Assert.InRange(
-                Vector2.Distance(m_level.get_local_map_position(cyclop), m_level.get_local_map_position(m_player)), 395, 855));
+            Assert.All(wave, spawn => Assert.Equal(map_of(m_player), spawn.SingletonWrappedMap.Name));
+            Assert.All(wave, spawn => Assert.InRange(
+                Vector2.Distance(spawn.LocalPos, m_level.get_local_map_position(m_player)), 400, 850));
+
+            Play.frames(m_game, 1);
+            Assert.All(wave, spawn => Assert.Contains(spawn.Sprite, on_map<Cyclop>()));
 
             Play.seconds(m_game, 12);
             Assert.True(m_player.get_attributes().get_health() < 500);
