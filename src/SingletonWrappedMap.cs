@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System;
 
 namespace Windows_Game_2010_01_23
 {
@@ -24,10 +24,10 @@ namespace Windows_Game_2010_01_23
                         mValidMap[row, col] = groundLayer.mapTiles[row, col] != null;
                         if (mValidMap[row, col])
                         {
-                            minRow = System.Math.Min(minRow, row);
-                            minCol = System.Math.Min(minCol, col);
-                            maxRow = System.Math.Max(maxRow, row);
-                            maxCol = System.Math.Max(maxCol, col);
+                            minRow = Math.Min(minRow, row);
+                            minCol = Math.Min(minCol, col);
+                            maxRow = Math.Max(maxRow, row);
+                            maxCol = Math.Max(maxCol, col);
                             mCanonicalTileCoords[row, col] = new RowCol(row, col);
                             AddToList(ref mPseudoMapTileLists[row, col], new RowCol(row, col));
                         }

@@ -300,8 +300,7 @@ namespace Windows_Game_2010_01_23.Tests
             Vector2 place = m_level.get_local_map_position(key_cyclop);
             Play.seconds(m_game, 1);
             Portal portal = on_map<Portal>().Single();
-            Assert.True(Vector2.Distance(place, m_level.get_local_map_position(portal)) < 1,
-                place + " " + m_level.get_local_map_position(portal) + " " + map_of(portal) + " " + map_of(m_player));
+            Assert.True(Vector2.Distance(place, m_level.get_local_map_position(portal)) < 1);
         }
 
         [Fact]

@@ -79,12 +79,8 @@ namespace Windows_Game_2010_01_23.Tests
         [Fact]
         public void the_path_goes_around_a_wall_on_free_cells_in_the_fewest_steps()
         {
-            PathFinder finder = new PathFinder(grid(
-                ".....",
-                "####.",
-                ".....",
-                ".####",
-                "....."), 5, 5);
+            string[] rows = { ".....", "####.", ".....", ".####", "....." };
+            PathFinder finder = new PathFinder(grid(rows), 5, 5);
 
             List<Vector2> path = finder.FindPath(new Vector2(0, 0), new Vector2(4, 4)).ToList();
 
@@ -96,7 +92,7 @@ namespace Windows_Game_2010_01_23.Tests
             {
                 Vector2 step = path[i] - path[i - 1];
                 Assert.True(System.Math.Abs(step.X) <= 1 && System.Math.Abs(step.Y) <= 1);
-                Assert.NotEqual('#', new[] { ".....", "####.", ".....", ".####", "....." }[(int)path[i].Y][(int)path[i].X]);
+                Assert.NotEqual('#', rows[(int)path[i].Y][(int)path[i].X]);
             }
         }
 

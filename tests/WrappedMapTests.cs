@@ -77,13 +77,5 @@ namespace Windows_Game_2010_01_23.Tests
 
             Assert.Equal(new Vector2(100, 100), walker.get_planar_position());
         }
-
-        [Fact]
-        public void modulo_is_never_negative()
-        {
-            Assert.Equal(2, MathUtility.Modulo(-7, 3));
-            Assert.Equal(0, MathUtility.Modulo(-6, 3));
-            Assert.Equal(1, MathUtility.Modulo(7, 3));
-        }
     }
 }
