@@ -120,10 +120,10 @@ namespace Windows_Game_2010_01_23
 
             public Info get(State state)
             {
-                // A state past the end returns null, but a padded slot that is null throws when
-                // get_animation is called on it.
+                // A state past the end or a padded slot that is null returns null.
                 if (this.m_animation_managers != null
-                 && this.m_animation_managers.Count > (int)state)
+                 && this.m_animation_managers.Count > (int)state
+                 && this.m_animation_managers[(int)state] != null)
                 {
                     return this.m_animation_managers[(int)state].get_animation();
                 }
@@ -152,9 +152,9 @@ namespace Windows_Game_2010_01_23
 
             public Info get(State state, Direction direction)
             {
-                // Unlike get(State), a padded null slot or a null list here throws instead of
-                // returning null.
-                if (this.m_animation_managers.Count > (int)state)
+                // A padded null slot returns null, as a state past the end does.
+                if (this.m_animation_managers.Count > (int)state
+                 && this.m_animation_managers[(int)state] != null)
                 {
                     return this.m_animation_managers[(int)state].get_animation(direction);
                 }
@@ -162,12 +162,16 @@ namespace Windows_Game_2010_01_23
             }
 
             /// <summary>
-            /// Replaces the whole manager for that state, so each call keeps only the single
-            /// direction just given; earlier directions for the state are lost.
+            /// Adds the direction to the state's direction-dependent manager, so earlier directions
+            /// for the state are kept; a state without one gets a new manager.
             /// </summary>
             public void set(State state, Direction direction, Info animation)
             {
-                Manager manager = new Manager(true);
+                Manager manager = this.m_animation_managers.Count > (int)state ? this.m_animation_managers[(int)state] : null;
+                if (manager == null || !manager.is_direction_dependent())
+                {
+                    manager = new Manager(true);
+                }
                 manager.add(animation, direction);
 
                 if (this.m_animation_managers.Count > (int)state)
@@ -253,8 +257,8 @@ namespace Windows_Game_2010_01_23
             {
                 if (m_is_direction_dependent)
                 {
-                    // A direction that was never set returns null, and one past the end throws.
-                    return m_animations[(int)direction];
+                    // A direction that was never set returns null, also when it lies past the end.
+                    return m_animations.Count > (int)direction ? m_animations[(int)direction] : null;
                 }
                 else
                 {
