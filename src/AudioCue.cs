@@ -41,10 +41,10 @@ namespace Windows_Game_2010_01_23 {
 
         public void play () {
             try {
-                // A cue instance plays once, so a fresh one is fetched right after playing; the
-                // new instance is what later pause, resume and stop act on.
-                m_audio_cue.Play ();
+                // A cue instance plays once, so a fresh one is fetched for each play; the playing
+                // instance is what later pause, resume and stop act on.
                 m_audio_cue = m_sounds.GetCue (m_audio_cue.Name);
+                m_audio_cue.Play ();
             } catch (Exception e) {
                 // Playback failures are written to the console and swallowed so a sound problem
                 // does not stop the game.
