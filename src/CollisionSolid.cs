@@ -223,10 +223,11 @@ namespace Windows_Game_2010_01_23
             {
                 z_overlap = b_half_height + z;
                 if (z_overlap < 0) return false;
+                // The overlap runs up from a's base, so the contact sits half of it above a.
+                z_half_overlap_offset = z_overlap / 2;
                 // The overlap is negated so its sign marks the target as lying below the source.
                 z_overlap *= -1;
                 // With z == 0 both vertical values stay 0 and the contact sits at a's height.
-                z_half_overlap_offset = z_overlap / 2;
             }
 
             float horizontal_overlap = (float)Math.Sqrt(a_to_b_smag);
