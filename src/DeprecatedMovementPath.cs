@@ -60,8 +60,9 @@ namespace Windows_Game_2010_01_23
             // Undo any earlier direction rotation so calling setup again does not stack rotations.
             if (!m_direction_rotation_matrix.is_identity())
             {
-                // Revert back to the original movement direction matrix.
-                m_movement_direction_matrix *= m_direction_rotation_matrix.Inverse();
+                // Revert back to the original movement direction matrix; the rotation was applied
+                // on the left, so its inverse is too.
+                m_movement_direction_matrix = m_direction_rotation_matrix.Inverse() * m_movement_direction_matrix;
             }
 
             // A zero direction leaves the frame unrotated.
@@ -75,12 +76,17 @@ namespace Windows_Game_2010_01_23
 
             Vector3 u = Vector3.Cross(up_direction, direction);
             // A zero cross product means up is parallel to direction, so a fixed Y axis stands in
-            // for building the frame.
+            // for building the frame, or Z when the direction lies along Y.
             if (u == Vector3.Zero)
             {
                 // Case where up direction is parallel to the movement direction.
                 Vector3 orth_direction = new Vector3(0, 1, 0);
-                Vector3 up = Vector3.Cross(direction, orth_direction);
+                if (direction.X == 0 && direction.Z == 0)
+                {
+                    orth_direction = new Vector3(0, 0, 1);
+                }
+                // Normalized so the frame only rotates, whatever the angle to the stand-in axis.
+                Vector3 up = MathExt.get_normal(Vector3.Cross(direction, orth_direction));
                 u = Vector3.Cross(up, direction);
 
                 m_direction_rotation_matrix = new Matrix3(direction, u, up);

@@ -35,7 +35,8 @@ namespace Windows_Game_2010_01_23
                 direction_right_vector;
 
             offset_direction = MathExt.get_normal(offset_direction);
-            direction_up_vector = Vector3.Cross(offset_direction, up_reference_direction);
+            // Normalized so an offset with a vertical part still gives unit axes that only rotate.
+            direction_up_vector = MathExt.get_normal(Vector3.Cross(offset_direction, up_reference_direction));
             
             // An offset parallel to the up reference gives a zero cross product, so Z is used as
             // the fallback reference.
