@@ -228,9 +228,8 @@ namespace Windows_Game_2010_01_23
             }
             
 
-            // The cast assumes the map is a WrappedMap; any other IMap gives null here and a
-            // NullReferenceException.
-            Vector3 closest_target_position = (map as WrappedMap).get_closest_target_position(this, target);
+            // On a plain map the target's own position is the closest one.
+            Vector3 closest_target_position = map is WrappedMap ? (map as WrappedMap).get_closest_target_position(this, target) : target.get_position();
             Vector2 closest_target_planar_position = new Vector2(closest_target_position.X, closest_target_position.Y);
             
             Action.State action_state1 = get_action_state();

@@ -41,7 +41,9 @@ namespace Windows_Game_2010_01_23
             }
             else
             {
-                // On a plain map the portal gets no map name and a zero position.
+                // A plain map takes the sprite where it stands, so the portal is placed at the
+                // cyclop's position first.
+                portal.set_planar_position(get_planar_position());
                 get_map().mark_to_spawn(portal, null, Vector2.Zero);
             }
         }

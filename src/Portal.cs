@@ -73,8 +73,8 @@ namespace Windows_Game_2010_01_23
 
         protected override void update_AI(GameTime game_time, Entity target, IMap map)
         {
-            // Assumes the map is a WrappedMap; any other map makes the cast null here.
-            Vector3 wrapTarget = (map as WrappedMap).get_closest_target_position(this, target);
+            // On a plain map the target's own position is the closest one.
+            Vector3 wrapTarget = map is WrappedMap ? (map as WrappedMap).get_closest_target_position(this, target) : target.get_position();
             Vector2 targetPosition = new Vector2(wrapTarget.X, wrapTarget.Y);
             
             Action.State actionState = get_action_state();
@@ -136,11 +136,16 @@ namespace Windows_Game_2010_01_23
                             List<TiledMap> tileMaps = new List<TiledMap>();
                             foreach (String mapPath in maps)
                             {
-                                // Missing map files are skipped, so the level may be built from an
-                                // empty list.
-                                if (System.IO.File.Exists(mapPath))
+                                // The map is taken from the program's folder, as the content is;
+                                // without it there is no level to enter.
+                                String mapFile = System.IO.Path.Combine(AppContext.BaseDirectory, mapPath);
+                                if (System.IO.File.Exists(mapFile))
                                 {
-                                    tileMaps.Add(new TiledMap(mapPath, Global.get_content_manager()));
+                                    tileMaps.Add(new TiledMap(mapFile, Global.get_content_manager()));
+                                }
+                                else
+                                {
+                                    throw new System.IO.FileNotFoundException("A level 2 map is missing: " + mapPath);
                                 }
                             }
                             GameWrappedMap_Level_2 level = new GameWrappedMap_Level_2(tileMaps, target);

@@ -366,8 +366,8 @@ namespace Windows_Game_2010_01_23
         /// </summary>
         public Node load_map()
         {
-            // Stays null unless every map file exists; in that case this method returns null and
-            // the next Update and Draw call methods on a null root node.
+            // Stays null unless every map file exists; without them this method throws rather
+            // than return a null root node.
             WrappedMap wrapped_map = null;
 
             Character ameerah_character = create_ameerah(this.Content);
@@ -790,14 +790,16 @@ namespace Windows_Game_2010_01_23
             
             // Load the map content.
             List<TiledMap> maps = new List<TiledMap>();
-            // Missing map files are skipped here instead of throwing, and the count check below
-            // then decides whether the level is built.
+            // Missing map files are skipped here, and the count check below then decides whether
+            // the level is built. The paths are taken from the program's folder, as the content's
+            // are, whatever the working directory.
             foreach (string map_path in map_paths)
             {
-                if (System.IO.File.Exists(map_path))
+                string map_file = System.IO.Path.Combine(AppContext.BaseDirectory, map_path);
+                if (System.IO.File.Exists(map_file))
                 {
                     maps.Add(
-                        new TiledMap(map_path, Content));
+                        new TiledMap(map_file, Content));
                 }
             }
             
@@ -806,9 +808,12 @@ namespace Windows_Game_2010_01_23
             {
                 wrapped_map = new GameWrappedMap_Level_1(maps, player_1_character);
             }
+            else
+            {
+                throw new System.IO.FileNotFoundException("A level 1 map is missing: " + string.Join(", ", map_paths));
+            }
             
-            // With NUM_TEST_AI_CHARACTERS at 0 this loop never runs; a positive value with a
-            // missing map would call add_entity on a null wrapped_map.
+            // With NUM_TEST_AI_CHARACTERS at 0 this loop never runs.
             for (int ai_character_count = 0; ai_character_count < NUM_TEST_AI_CHARACTERS; 
                 ai_character_count++)
             {

@@ -65,9 +65,8 @@ namespace Windows_Game_2010_01_23
             // 600.
             float scale = get_scale() / 0.9f;
 
-            // Assumes the map is a WrappedMap; any other map makes the cast null and this call
-            // throws.
-            Vector3 entity_pos = (map as WrappedMap).get_closest_target_position(this, target);
+            // On a plain map the target's own position is the closest one.
+            Vector3 entity_pos = map is WrappedMap ? (map as WrappedMap).get_closest_target_position(this, target) : target.get_position();
             Vector2 entity_pos_2D = new Vector2(entity_pos.X, entity_pos.Y);
 
             // Continue AI

@@ -51,8 +51,8 @@ namespace Windows_Game_2010_01_23
             // The trigger range grows with scale: at scale 0.9 it is 350, and at scale 1.8 it is
             // 700.
             float inverse_ratio = (get_scale() / 0.90f);
-            // Assumes the cyclop sits on a WrappedMap; on any other map the cast gives null.
-            Vector3 target_planar_position = (map as WrappedMap).get_closest_target_position(this, target);
+            // On a plain map the target's own position is the closest one.
+            Vector3 target_planar_position = map is WrappedMap ? (map as WrappedMap).get_closest_target_position(this, target) : target.get_position();
             Vector2 target_position = new Vector2(target_planar_position.X, target_planar_position.Y);
 
             Action.State action_state = get_action_state();

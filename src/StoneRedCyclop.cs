@@ -76,7 +76,8 @@ namespace Windows_Game_2010_01_23
 
             WrappedMap wrapped_map = map as WrappedMap;
 
-            Vector3 target_pos_3d = wrapped_map.get_closest_target_position(this, target);
+            // On a plain map the target's own position is the closest one.
+            Vector3 target_pos_3d = wrapped_map != null ? wrapped_map.get_closest_target_position(this, target) : target.get_position();
 
             Vector2 target_pos = new Vector2(target_pos_3d.X, target_pos_3d.Y);
 
