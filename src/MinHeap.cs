@@ -49,10 +49,10 @@ namespace Windows_Game_2010_01_23
 
         public void Insert(T val)
         {
-            // Doubles capacity when full; a heap built with size 0 stays 0 after doubling.
+            // Doubles capacity when full; a heap built with size 0 grows to 1.
             if(nilIndex >= size)    // Resize if we need to.
             {
-                heap = CreateNewHeapCopy(size * 2);
+                heap = CreateNewHeapCopy(Math.Max(size * 2, 1));
             }
 
             // The value is placed at nilIndex before BubbleUp, which reads nilIndex as the new

@@ -83,9 +83,6 @@ namespace Windows_Game_2010_01_23 {
             // consistent if Load changes.
             closedSetGrid.SetAll (false);
             openSetGrid.SetAll (false);
-            // The comparer holds the node array created by Load, so a later three-argument Load
-            // leaves the heap comparing against the old array.
-            openSet = new MinHeap<int> (new NodeComparer (nodeGrid));
         }
         #endregion
 
@@ -276,6 +273,8 @@ namespace Windows_Game_2010_01_23 {
             this.closedSetGrid = new BitArray (size);
             this.openSetGrid = new BitArray (size);
             this.nodeGrid = new SearchNode[size];
+            // The comparer holds the node array, so each new array gets a heap that compares on it.
+            this.openSet = new MinHeap<int> (new NodeComparer (this.nodeGrid));
         }
         #endregion
 
