@@ -40,14 +40,14 @@ namespace Windows_Game_2010_01_23.SceneGraph
                 m_parent.m_children.Remove(this);
                 m_parent = null;
             }
-            // Children are destructed before being unlinked; each child's own destruct has already
-            // removed it from this list, after which RemoveFirst also drops the next child, so
-            // that one is unlinked without being destructed.
+            // Each child is unlinked before it is destructed, so its own destruct finds it gone
+            // from this list and every child is destructed once.
             while (m_children != null
                 && m_children.Count > 0)
             {
-                m_children.First.Value.destruct();
+                Node child = m_children.First.Value;
                 m_children.RemoveFirst();
+                child.destruct();
             }
         }
 
