@@ -26,8 +26,8 @@ namespace Windows_Game_2010_01_23
         }
 
         /// <summary>
-        /// A one-shot task that resets an entity's states and finishes the same frame; non-entities
-        /// are left untouched.
+        /// Resets an entity's states and keeps running until the task's duration runs out; without
+        /// a duration it finishes the same frame. Non-entities are left untouched.
         /// </summary>
         public static Function delay(Tangible tangible, float elapsed_time, Info task)
         {
@@ -36,7 +36,7 @@ namespace Windows_Game_2010_01_23
                 ((Entity)tangible).reset_states();
             }
 
-            return Complete;
+            return float.IsPositiveInfinity(task.get_duration()) ? Complete : delay;
         }
 
         public static Function move(Tangible tangible, float elapsed_time, Info task)
