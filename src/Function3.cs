@@ -32,8 +32,8 @@ namespace Windows_Game_2010_01_23
             Vector3 dir = destination - startPosition;
             if (dir != Vector3.Zero)
             {
-                mDirection = dir;
-                mDirection.Normalize();
+                // Sets the direction and makes the up vector perpendicular to it.
+                SetDirection(dir, upVector);
             }
 
         }
@@ -148,9 +148,9 @@ namespace Windows_Game_2010_01_23
             mB = startToEndDist * amplitude;
 
             float axis = startToEndDist / 2.0f;
-            // Equals (D/2)^2; if D is 0 this is 0 and the coefficients become infinite or NaN.
+            // Equals (D/2)^2; if D is 0 this is 0, and the curve is left flat.
             float valueC = Math.Abs((axis * axis - startToEndDist * axis));
-            float denom = 1 / valueC;
+            float denom = valueC == 0 ? 0 : 1 / valueC;
 
             // Set the actual coefficients
             mA *= denom;

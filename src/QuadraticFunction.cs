@@ -84,7 +84,12 @@ namespace Windows_Game_2010_01_23
                 return roots;   // We return an empty list.
             }
 
-            // A zero mA divides by zero here, giving non-finite roots.
+            // A zero mA makes the curve linear, with its single root where it crosses zero.
+            if (mA == 0)
+            {
+                roots.Add(-mStartValue / mB);
+                return roots;
+            }
             float posNegTerm = (-mB / (2 * mA));    // Term independent of b^2 - 4ac expression.
             float sqrtTerm = (float)Math.Sqrt(discriminant) / (2 * mA); // Term dependent on whether 
                                                                         // b^2 - 4ac is greater than, less than, or equal to zero.
