@@ -123,6 +123,9 @@ namespace Windows_Game_2010_01_23
             Vector3 new_velocity = entity.get_base_speed_modifier();
             // Component-wise scaling lets speed modifiers slow or stop movement per axis.
             Vector3.Multiply(ref displacement, ref new_velocity, out displacement);
+            // The part of the step the modifier removed is kept off the path, so the next step
+            // does not make it up.
+            mPosOffset -= new_position - (entity.get_position() + displacement);
 
             new_position = entity.get_position() + displacement;
 

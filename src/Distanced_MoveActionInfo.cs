@@ -98,6 +98,9 @@ namespace Windows_Game_2010_01_23 {
             // zero on an axis freezes movement on it.
             Vector3 scale = entity.get_base_speed_modifier ();
             Vector3.Multiply (ref delta2, ref scale, out delta2);
+            // The part of the step the modifier removed is kept off the path, so the next step
+            // does not make it up.
+            mPosOffset -= pos - (entity.get_position () + delta2);
             pos = entity.get_position () + delta2;
 
             // The stored position is the one written here, so the next delta picks up only outside

@@ -73,6 +73,9 @@ namespace Windows_Game_2010_01_23
                 // The speed modifier scales each axis of this step separately, e.g. 0.5 on X
                 // halves the sideways step.
                 Vector3.Multiply(ref posOffset, ref speedModifier, out posOffset);
+                // The part of the step the modifier removed is kept off the path, so the next step
+                // does not make it up.
+                mPosOffset -= pos - (entity.get_position() + posOffset);
                 pos = entity.get_position() + posOffset;
                 // Saved so next step can tell what movement came from elsewhere.
                 mPrevPos = pos;
