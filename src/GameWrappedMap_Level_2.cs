@@ -60,15 +60,14 @@ namespace Windows_Game_2010_01_23
                 }
                 else if(mBoss.has_died())
                 {
-                    // Each boss is 1.3 times the last, capped at 2.5: 1.5, 1.95, then 2.535 is
-                    // past the cap, so every later boss is 2.5.
+                    // Each boss is 1.3 times the last, capped at 2.5, so no boss grows past it.
                     if(mBoss.get_scale() >= 2.5f)
                     {
                         mBoss = SpawnBossCyclop(2.5f);
                     }
                     else
                     {
-                        mBoss = SpawnBossCyclop(mBoss.get_scale() * 1.3f);
+                        mBoss = SpawnBossCyclop(Math.Min(mBoss.get_scale() * 1.3f, 2.5f));
                     }
                 }
             }

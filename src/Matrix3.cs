@@ -147,7 +147,8 @@ namespace Windows_Game_2010_01_23 {
             return this == (Matrix3)o;
         }
         public override int GetHashCode() {
-            return base.GetHashCode();
+            // Built from the entries that == compares, so equal matrices hash alike.
+            return System.HashCode.Combine(m_Xx, m_Xy, m_Xz, m_Yx, m_Yy, m_Yz, m_Zx, System.HashCode.Combine(m_Zy, m_Zz));
         }
         #endregion
 

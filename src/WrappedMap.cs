@@ -1480,10 +1480,9 @@ namespace Windows_Game_2010_01_23
 
             public RowCol GetLocalTileRowCol(Vector2 globalPos)
             {
-                // The int cast truncates toward zero, so this equals a floor division only for
-                // non-negative positions.
-                int tempCol = (int)globalPos.X / TileWidth;
-                int tempRow = (int)globalPos.Y / TileHeight;
+                // Floored, so a position just left of or above the map lies in tile -1.
+                int tempCol = (int)Math.Floor(globalPos.X / TileWidth);
+                int tempRow = (int)Math.Floor(globalPos.Y / TileHeight);
 
                 return new RowCol(tempRow - Row, tempCol - Col);
             }
@@ -1494,8 +1493,8 @@ namespace Windows_Game_2010_01_23
             /// </summary>
             public RowCol PositionToRowCol(Vector2 position)
             {
-                int tempCol = (int)position.X / TileWidth;
-                int tempRow = (int)position.Y / TileHeight;
+                int tempCol = (int)Math.Floor(position.X / TileWidth);
+                int tempRow = (int)Math.Floor(position.Y / TileHeight);
 
                 return new RowCol(tempRow, tempCol);
             }
