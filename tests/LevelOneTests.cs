@@ -169,6 +169,23 @@ namespace Windows_Game_2010_01_23.Tests
         }
 
         [Fact]
+        public void a_player_slowed_to_half_speed_dashes_half_as_far()
+        {
+            Play.hold(Keys.D, true);
+            Play.frames(m_game, 2);
+            Play.hold(Keys.D, false);
+            Play.frames(m_game, 2);
+            m_player.set_base_speed_modifier(0.5f, 0.5f, 1);
+            Vector2 start = m_player.get_planar_position();
+
+            Play.press(m_game, Keys.Space);
+            Play.seconds(m_game, 0.5f);
+
+            // At full speed the same dash covers 115.
+            Assert.InRange(m_player.get_planar_position().X - start.X, 50, 75);
+        }
+
+        [Fact]
         public void left_shift_delays_then_counters_stepping_back()
         {
             Play.aim(m_player.get_planar_position() + new Vector2(300, 0));

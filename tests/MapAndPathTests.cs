@@ -66,6 +66,31 @@ namespace Windows_Game_2010_01_23.Tests
             Assert.Same(map, other.get_map());
         }
 
+        private Map plain_map()
+        {
+            Play.start_level_1(m_game);
+            Map map = new Map(Game1.player_1_character);
+            map.LoadTiledMap("Content/Level2/Level2_Map1.xml", Global.get_content_manager());
+            return map;
+        }
+
+        [Fact]
+        public void on_a_plain_map_a_stone_wakes_near_the_player_and_a_key_cyclop_leaves_its_portal_where_it_died()
+        {
+            Map map = plain_map();
+            StoneRedCyclop stone = new StoneRedCyclop(Global.get_content_manager());
+            stone.set_planar_position(Game1.player_1_character.get_planar_position() + new Vector2(100, 0));
+            map.add_entity(stone);
+            map.Update(new GameTime(System.TimeSpan.FromSeconds(1), System.TimeSpan.FromSeconds(1 / 60.0)));
+            Assert.Equal(Action.State.Ducking, stone.get_action_state());
+
+            KeyCyclop key_cyclop = new KeyCyclop(Global.get_content_manager(), new Vector3(500, 300, 0));
+            map.add_entity(key_cyclop);
+            key_cyclop.die();
+            Portal portal = Play.get<Tangible.Collection>(map, "m_entities").OfType<Portal>().Single();
+            Assert.Equal(new Vector2(500, 300), portal.get_planar_position());
+        }
+
         private static BitArray grid(params string[] rows)
         {
             BitArray blocked = new BitArray(rows.Length * rows[0].Length);
@@ -94,6 +119,19 @@ namespace Windows_Game_2010_01_23.Tests
                 Assert.True(System.Math.Abs(step.X) <= 1 && System.Math.Abs(step.Y) <= 1);
                 Assert.NotEqual('#', rows[(int)path[i].Y][(int)path[i].X]);
             }
+        }
+
+        [Fact]
+        public void a_path_finder_loaded_with_a_larger_grid_searches_it()
+        {
+            PathFinder finder = new PathFinder(grid("..", ".."), 2, 2);
+            finder.Load(grid(".....", "####.", "....."), 5, 3);
+
+            List<Vector2> path = finder.FindPath(new Vector2(0, 0), new Vector2(0, 2)).ToList();
+
+            // Round the wall's open end: along the top, down through the gap and back.
+            Assert.Equal(9, path.Count);
+            Assert.Equal(new Vector2(4, 1), path[4]);
         }
 
         [Fact]

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -53,6 +55,32 @@ namespace Windows_Game_2010_01_23.Tests
 
             ((GraphicalElement)Play.root(m_game)).ActivateClickEvent(90, 640);
             Assert.EndsWith("GameStartMenu", background(Play.root(m_game)));
+        }
+
+        [Fact]
+        public void start_opens_level_1_from_any_working_directory_and_fails_plainly_without_a_map()
+        {
+            string folder = Directory.GetCurrentDirectory();
+            try
+            {
+                Directory.SetCurrentDirectory(Path.GetTempPath());
+                Assert.IsType<GameWrappedMap_Level_1>(Play.start_level_1(m_game));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(folder);
+            }
+
+            string map = Path.Combine(AppContext.BaseDirectory, "Content/Level1/Level1_Map3.xml");
+            File.Move(map, map + ".away");
+            try
+            {
+                Assert.Throws<FileNotFoundException>(() => m_game.load_map());
+            }
+            finally
+            {
+                File.Move(map + ".away", map);
+            }
         }
 
         [Fact]
