@@ -14,10 +14,6 @@ namespace Windows_Game_2010_01_23.Tests
     [Collection("game")]
     public class EngineTests
     {
-        public EngineTests(GameFixture fixture)
-        {
-        }
-
         [Fact]
         public void animations_keep_every_direction_of_a_state_and_read_unset_states_as_null()
         {

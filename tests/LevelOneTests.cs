@@ -151,13 +151,21 @@ namespace Windows_Game_2010_01_23.Tests
             Assert.Equal(Animation.State.Attack1, m_player.get_animation_state());
         }
 
-        [Fact]
-        public void space_dashes_in_the_facing_direction()
+        /// <summary>
+        /// Turns the player to face right with a two-frame step.
+        /// </summary>
+        private void face_right()
         {
             Play.hold(Keys.D, true);
             Play.frames(m_game, 2);
             Play.hold(Keys.D, false);
             Play.frames(m_game, 2);
+        }
+
+        [Fact]
+        public void space_dashes_in_the_facing_direction()
+        {
+            face_right();
             Vector2 start = m_player.get_planar_position();
 
             Play.press(m_game, Keys.Space);
@@ -171,10 +179,7 @@ namespace Windows_Game_2010_01_23.Tests
         [Fact]
         public void a_player_slowed_to_half_speed_dashes_half_as_far()
         {
-            Play.hold(Keys.D, true);
-            Play.frames(m_game, 2);
-            Play.hold(Keys.D, false);
-            Play.frames(m_game, 2);
+            face_right();
             m_player.set_base_speed_modifier(0.5f, 0.5f, 1);
             Vector2 start = m_player.get_planar_position();
 
