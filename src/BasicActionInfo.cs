@@ -116,7 +116,7 @@ namespace Windows_Game_2010_01_23
                 mTotalElapsedTime = mEndTime;
             }
 
-            // The speed curve is scaled by the entity's max speed attribute (240 for the Cyclop).
+            // The speed curve is scaled by the entity's speed attribute (160 for the Cyclop).
             float integrated_distance = mSpeed.GetIntegral(mTotalElapsedTime) * entity.get_attributes().get_speed();
             Vector3 new_position = mMoveFunction.GetPositionByX(integrated_distance) + mPosOffset;
             Vector3 displacement = new_position - entity.get_position();

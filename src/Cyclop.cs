@@ -53,12 +53,12 @@ namespace Windows_Game_2010_01_23
             add_physics_solid(cylinder_bounds);
             add_damagable_solid(cylinder_bounds);
 
-            float max_health = 160;
-            float max_speed = 240;
-            float weight_percentage = 1;
-            float accuracy = 0;
+            float speed = 160;
+            float health = 240;
+            float strength = 1;
+            float defense = 0;
 
-            set_attributes(new Attributes(max_health, max_speed, weight_percentage, accuracy));
+            set_attributes(new Attributes(speed, health, strength, defense));
 
             Setup_Animation_And_Actions(Content);
 

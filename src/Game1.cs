@@ -839,11 +839,10 @@ namespace Windows_Game_2010_01_23
                 @"3D Assets\Ameerah\Ameerah-GameModel-NoBones"));
             Character character = new Character(null, game_model);
             character.get_model_3D().set_rotation_about_y_offset(MathHelper.PiOver2);
-            // Health 160 means the character survives five 30-damage hits and dies on the sixth.
-            float max_health = 160.0f, max_stamina = 500.0f,
-                stamina_recovery_rate =  1.0f, walking_rate = 0.0f;
-            Attributes attributes = new Attributes(max_health, max_stamina, 
-                stamina_recovery_rate, walking_rate);
+            float speed = 160.0f, health = 500.0f,
+                strength =  1.0f, defense = 0.0f;
+            Attributes attributes = new Attributes(speed, health, 
+                strength, defense);
             character.set_attributes(attributes);
             character.set_position(125.0f, 245.0f, 0.0f);
             uint current_frame_width, current_frame_height;

@@ -12,12 +12,12 @@ namespace Windows_Game_2010_01_23
 
         private void setup_attributes()
         {
-            float health_points = 160;
-            float mass = 1440;
-            float scale = 1;
-            float alpha = 0; 
+            float speed = 160;
+            float health = 1440;
+            float strength = 1;
+            float defense = 0; 
 
-            set_attributes(new Attributes(health_points, mass, scale, alpha));
+            set_attributes(new Attributes(speed, health, strength, defense));
         }
 
         /// <summary>

@@ -152,12 +152,12 @@ namespace Windows_Game_2010_01_23
                             // The new level replaces the root node; the player's stats are reset
                             // afterward.
                             Game1.set_root_node(level);
-                            float healthMaxValue = 160;
-                            float staminaMaxVal = 500;
-                            float staminaRechargeRate = 1f;
-                            float speed = 0f;
-                            Attributes playerStats = new Attributes(healthMaxValue, staminaMaxVal, 
-                                                                    staminaRechargeRate, speed);
+                            float speed = 160;
+                            float health = 500;
+                            float strength = 1f;
+                            float defense = 0f;
+                            Attributes playerStats = new Attributes(speed, health, 
+                                                                    strength, defense);
                             target.set_attributes(playerStats);
                         }
                     

@@ -54,12 +54,12 @@ namespace Windows_Game_2010_01_23
 
         private void setup_attributes()
         {
-            float max_speed = 160.0f;
+            float speed = 160.0f;
 
-            float death_delay = 320.0f;
-            float gravity = 1.0f;
-            float bounciness = 0.0f;
-            set_attributes(new Attributes(max_speed, death_delay, gravity, bounciness));
+            float health = 320.0f;
+            float strength = 1.0f;
+            float defense = 0.0f;
+            set_attributes(new Attributes(speed, health, strength, defense));
 
         }
 

@@ -19,11 +19,11 @@ namespace Windows_Game_2010_01_23
 			: base(Content, position, scale) { setup_attributes(); }
 		private void setup_attributes()
 		{
-			float max_health = 160;
-			float max_speed = 140;
-			float z_weight = 1.0f;
-			float first_gun_sound = 0;
-			set_attributes(new Attributes(max_health, max_speed, z_weight, first_gun_sound));
+			float speed = 160;
+			float health = 140;
+			float strength = 1.0f;
+			float defense = 0;
+			set_attributes(new Attributes(speed, health, strength, defense));
 		}
 		protected override void update_AI(GameTime game_time, Entity target, IMap map)
 		{

@@ -22,13 +22,13 @@ namespace Windows_Game_2010_01_23
 
         private void setup_attributes()
         {
-            float health_points = 160;
-            // Infinite mass keeps collisions from pushing the statue around.
-            float mass = float.PositiveInfinity;
-            float scale = 1;
-            float alpha = 0;
+            float speed = 160;
+            // Infinite health means no hit can kill the statue before it wakes.
+            float health = float.PositiveInfinity;
+            float strength = 1;
+            float defense = 0;
 
-            set_attributes(new Attributes(health_points, mass, scale, alpha));
+            set_attributes(new Attributes(speed, health, strength, defense));
         }
 
         protected override void Setup_Animation_And_Actions(ContentManager Content)

@@ -41,13 +41,13 @@ namespace Windows_Game_2010_01_23
 
         private void setup_attributes()
         {
-            float max_speed = 160.0f;
+            float speed = 160.0f;
 
-            // Infinite death delay, so the stone form is never removed by the usual death timer.
-            float death_delay = float.PositiveInfinity;
-            float gravity = 1.0f;
-            float bounciness = 0.0f;
-            set_attributes(new Attributes(max_speed, death_delay, gravity, bounciness));
+            // Infinite health means no hit can kill the stone form before it wakes.
+            float health = float.PositiveInfinity;
+            float strength = 1.0f;
+            float defense = 0.0f;
+            set_attributes(new Attributes(speed, health, strength, defense));
 
         }
 
