@@ -301,14 +301,12 @@ namespace Windows_Game_2010_01_23
 
             BasicActionInfoSeries combo_one = new BasicActionInfoSeries();
 
-            double orb_expand_x_offset = (70);
-            
             // 1. Move Up and come down to original position
-            float s_amplitude_z = (float)(orb_expand_x_offset);
-            // A higher frequency makes larger cyclops bob faster over the fixed 1.5 s.
-            float s_frequency_z = 2 * (float)scale_ratio;
+            float s_frequency_z = 70;
+            // A larger amplitude makes larger cyclops move farther over the fixed 1.5 s.
+            float s_amplitude_z = 2 * (float)scale_ratio;
             float s_phase_shift_z = 0;
-            IFunction speed = new SineFunction(s_frequency_z, s_amplitude_z, s_phase_shift_z);
+            IFunction speed = new SineFunction(s_amplitude_z, s_frequency_z, s_phase_shift_z);
             Vector3 direction_z = new Vector3(0, 0, 1);
             float action_length_z = 1.5f;
             BasicActionInfo move_in_z = new Timed_1DMoveActionInfo(speed, direction_z, action_length_z, Action.State.Countering, Animation.State.Countering);

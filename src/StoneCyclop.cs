@@ -102,17 +102,17 @@ namespace Windows_Game_2010_01_23
             float offset_x_coefficient = 0.0f;
             // Freq and amp must be such that imprecize amounts are kept to a suitable error potential (< 10).
             // If both freq and amp are large, then the imprecizeness is large.
-            float freqZ = 2.0f; 
-            // Frequency 2 with amplitude 70 keeps the drift of the sine motion within the error
+            float ampZ = 2.0f; 
+            // Amplitude 2 with frequency 70 keeps the drift of the sine motion within the error
             // limit noted above.
-            float ampZ = 70.0f;
+            float freqZ = 70.0f;
 
-            IFunction function = new SineFunction(freqZ, ampZ, offset_x_coefficient);
+            IFunction function = new SineFunction(ampZ, freqZ, offset_x_coefficient);
             // Motion is along Z only, so the planar position is unchanged while shaking.
             Vector3 direction = new Vector3(0, 0, 1);
-            float offset_y = 1.0f;
+            float time_duration = 1.0f;
             BasicActionInfo action_info = new Timed_1DMoveActionInfo(
-                function, direction, offset_y, Action.State.Ducking, Animation.State.Ducking);
+                function, direction, time_duration, Action.State.Ducking, Animation.State.Ducking);
 
             // Add action info and audio
             action_info.add_audio(new AudioCue("earthquake"));

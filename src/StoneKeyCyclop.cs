@@ -94,14 +94,14 @@ namespace Windows_Game_2010_01_23
             BasicActionInfoSeries action_series = new BasicActionInfoSeries();
 
             float b = 0;
-            float w = 2.0f;
-            float a = 70;
-            // Shakes along Z with amplitude 70 and frequency 2 for 2 seconds.
-            IFunction decreasing_sine_function = new SineFunction(w, a, b);
+            float a = 2.0f;
+            float w = 70;
+            // Shakes along Z with amplitude 2 and frequency 70 for 2 seconds.
+            IFunction shake_function = new SineFunction(a, w, b);
             Vector3 direction = new Vector3(0, 0, 1);
             float duration_seconds = 2.0f;
             BasicActionInfo timed_move_action_info = new Timed_1DMoveActionInfo(
-                decreasing_sine_function,
+                shake_function,
                 direction,
                 duration_seconds,
                 Action.State.Ducking,

@@ -152,10 +152,10 @@ namespace Windows_Game_2010_01_23
             BasicActionInfoSeries rebirth_series = new BasicActionInfoSeries();
 
             // 1. Shake to indicate rebirth
-            float s_amplitude_z = (float)(70);
-            float s_frequency_z = 2;
+            float s_amplitude_z = 2;
+            float s_frequency_z = 70;
             float s_phase_shift_z = 0;
-            IFunction speed = new SineFunction(s_frequency_z, s_amplitude_z, s_phase_shift_z);
+            IFunction speed = new SineFunction(s_amplitude_z, s_frequency_z, s_phase_shift_z);
             Vector3 direction_z = new Vector3(0, 0, 1);
             float action_length_z = 2.0f;
             BasicActionInfo shake_in_z = new Timed_1DMoveActionInfo(speed, direction_z, action_length_z, Action.State.Ducking, Animation.State.Ducking);
