@@ -715,7 +715,7 @@ namespace Windows_Game_2010_01_23
 
 			// NOTE : 0.05f == screen_pivot_padding_ratio..
 			//        The padding is the smaller of the sprite-based padding and the screen-based padding..
-			float		padding 	 = PADDING_RATIO_SPRITE * Math.Min((float) width, (float) height);
+			float		padding 	 = PADDING_RATIO_SPRITE * Math.Min(width, height);
 			Vector2 default_padding = 	PADDING_RATIO_SCREEN * new Vector2(screen_width, screen_height);		
 			// The padding is one value on both axes, set from the smaller pivot side: e.g. a
 			// 64x128 pivot gives 6.4, below the screen-based 64 and 36, so (6.4, 6.4) is used.
@@ -738,7 +738,7 @@ namespace Windows_Game_2010_01_23
 
 			// NOTE : 0.05f == screen_pivot_padding_ratio..
 			//        The padding is the smaller of the sprite-based padding and the screen-based padding..
-			float		padding 	 = PADDING_RATIO_SPRITE * Math.Min((float) width, (float) height);
+			float		padding 	 = PADDING_RATIO_SPRITE * Math.Min(width, height);
 			// This uses the 0.05 literal in place of PADDING_RATIO_SCREEN; both are currently
 			// equal.
 			Vector2 default_padding = 	0.05f * new Vector2(screen_width, screen_height);		

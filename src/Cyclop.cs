@@ -33,8 +33,8 @@ namespace Windows_Game_2010_01_23
         /// </summary>
         protected Cyclop(ContentManager Content, Vector3 position, string modelName, float scale) : base(null, new Model3D(Content.Load<Model>(modelName)))
         {
-            get_model_3D().set_rotation_about_y_offset((float)(MathHelper.Pi / 2));
-            get_model_3D().set_rotation_about_x((float)(MathHelper.Pi / 4));
+            get_model_3D().set_rotation_about_y_offset(MathHelper.PiOver2);
+            get_model_3D().set_rotation_about_x(MathHelper.PiOver4);
 
             set_face_direction(Animation.Direction.Down);
             get_model_3D().set_pivot_offset(0, -17);
@@ -138,7 +138,7 @@ namespace Windows_Game_2010_01_23
 
             // Unlike the slam, this handler pushes the target along the collision overlap rather
             // than away from the attacker.
-            damage_volume.set_collision_handler((CollisionHandler.Function)this.planar_knock_back_from_solid_handler);
+            damage_volume.set_collision_handler(this.planar_knock_back_from_solid_handler);
             fireball.set_damaging_volume(damage_volume);
 
             attachment_info.add_attachment(fireball);
@@ -152,7 +152,7 @@ namespace Windows_Game_2010_01_23
             // Five orbs spaced 2π/5 apart make an even ring: offsets 0, 0.4π, 0.8π, 1.2π and 1.6π.
             for (int i = 0; i < 5; ++i)
             {
-                animation_info.add_attachment(get_slamming_animation_attachment(attack_orb, (((float)i * 2.0f) / 5.0f) * MathHelper.Pi));
+                animation_info.add_attachment(get_slamming_animation_attachment(attack_orb, ((i * 2.0f) / 5.0f) * MathHelper.Pi));
             }
 
             add_animation(Animation.State.Slamming, animation_info);
@@ -440,7 +440,7 @@ namespace Windows_Game_2010_01_23
             BasicActionInfoSeries action_series = new BasicActionInfoSeries();
 
             float initial_value = 0;
-            float lower_limit = 0 * (float)scale_factor;
+            float lower_limit = 0 * scale_factor;
             float upper_limit = 70;
 
             IFunction shake_function = new SineFunction(lower_limit, upper_limit, initial_value);

@@ -902,7 +902,7 @@ namespace Windows_Game_2010_01_23
                 -MathHelper.PiOver4, MathHelper.PiOver2 * 3.5f);
             rotation_animation_info_2.set_duration(1.0f);
             AnimationAttachment.Info animation_attachment_info_animation;
-            animation_attachment_info_animation = new AnimationAttachment.Info((Texture2D)null, 0, 0,
+            animation_attachment_info_animation = new AnimationAttachment.Info(null, 0, 0,
                  false, rotation_animation_info,
                 rotation_animation_info_2);
             animation_attachment_info_animation.set_position_relative_to_parent(

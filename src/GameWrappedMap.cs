@@ -185,8 +185,8 @@ namespace Windows_Game_2010_01_23
                             sprite.Alpha = 0.3f;
 
                             // Scale accordingly
-                            float scale_x = tiledObj.width / (long)sprite.get_frame_width();
-                            float scale_y = tiledObj.height / (long)sprite.get_frame_height();
+                            float scale_x = tiledObj.width / sprite.get_frame_width();
+                            float scale_y = tiledObj.height / sprite.get_frame_height();
                             // The larger factor is used so the mist covers the whole object
                             // rectangle.
                             float scale = System.Math.Max(scale_x, scale_y);

@@ -94,7 +94,7 @@ namespace Windows_Game_2010_01_23
             , float radius)
         {
             Vector2 starting_position = start_position + new Vector2(-1, 0);
-            float min_radius_diff = (float)Math.Abs(radius - (origin - starting_position).Length());
+            float min_radius_diff = Math.Abs(radius - (origin - starting_position).Length());
             
             Vector2 nearest_position = starting_position;
 
@@ -111,7 +111,7 @@ namespace Windows_Game_2010_01_23
             , ref Vector2 nearest_position
             , ref float min_radius_diff)
         {
-            float radius_diff = (float)Math.Abs(radius - (origin - test_position).Length());
+            float radius_diff = Math.Abs(radius - (origin - test_position).Length());
             if (radius_diff < min_radius_diff)
             {
                 nearest_position = test_position;

@@ -120,7 +120,7 @@ namespace Windows_Game_2010_01_23
                     }
                     else if (m_intangibles.Contains(sprite))
                     {
-                        remove_intangible((Sprite)sprite);
+                        remove_intangible(sprite);
                     }
                     else
                     {

@@ -208,7 +208,7 @@ namespace Windows_Game_2010_01_23
 
             TangibleAttachment.Info orbAtt = new TangibleAttachment.Info(attack_orb, 0, 0, false, null, null);
             orbAtt.set_position_relative_to_parent(0, 0, 0);
-            orbAtt.set_rotation_relative_to_parent((float)Math.PI / 2);
+            orbAtt.set_rotation_relative_to_parent(MathHelper.PiOver2);
 
             // Note that scale is relative to parent. Since the animation of attack_orb is already 8x the size of the player, 
             // it is not wise to scale it up just as high. 

@@ -406,14 +406,14 @@ namespace Windows_Game_2010_01_23
             // 2. Move orb outward
             Vector3 initial_vector = Vector3.Zero;
             float attack_distance = 550.0f * (float)scale_ratio;
-            double max_y_distance = 230 * direction_modifier;
-            Vector3 final_destination = new Vector3((float)attack_distance, 0, 0);
-            direction_function = new QuadraticFunction3(initial_vector, final_destination, 0, 0, new Vector3(0, 1, 0), (float)max_y_distance);
+            float max_y_distance = 230 * direction_modifier;
+            Vector3 final_destination = new Vector3(attack_distance, 0, 0);
+            direction_function = new QuadraticFunction3(initial_vector, final_destination, 0, 0, new Vector3(0, 1, 0), max_y_distance);
             float speed_value = 4.0f;
             speed = new ConstantFunction(speed_value);
             // Time to cover the distance at this speed, plus 10% slack. At scale 0.9: 550 / 160 /
             // 4 * 1.1 ≈ 0.945 s.
-            attack_time = (float)attack_distance / get_attributes().get_speed() / speed_value * 1.1f;
+            attack_time = attack_distance / get_attributes().get_speed() / speed_value * 1.1f;
             // orb offset X and speed
             cyclop_attached_sprites = get_attached_animations();
             orig_offset_vector = cyclop_attached_sprites[0].get_fundamental_position();
@@ -581,7 +581,7 @@ namespace Windows_Game_2010_01_23
                     mTotalElapsedTime = mEndTime;
                 }
 
-                Vector3 endFrame = mMoveFunction.GetPositionByX((float)mSpeed.GetIntegral(mTotalElapsedTime) * entity.get_attributes().get_speed()) + mPosOffset;
+                Vector3 endFrame = mMoveFunction.GetPositionByX(mSpeed.GetIntegral(mTotalElapsedTime) * entity.get_attributes().get_speed()) + mPosOffset;
                 mPrevPos = endFrame;
 
                 entity.set_position(endFrame);
@@ -589,7 +589,7 @@ namespace Windows_Game_2010_01_23
 
 
                 // expand orbs
-                float orb_offset_x_position = (float) mOrbExpandDist.GetValue(mTotalElapsedTime);
+                float orb_offset_x_position = mOrbExpandDist.GetValue(mTotalElapsedTime);
 
                 Vector3 orb_offset_vector = new Vector3(orb_offset_x_position, 0, 0);
                 foreach (Sprite orb in mOrbs)
@@ -598,7 +598,7 @@ namespace Windows_Game_2010_01_23
 
                     // Rotation speed is overwritten every frame from the function, replacing the
                     // constant speed set at creation.
-                    orb.get_planar_rotation_animation().set_rotational_speed((float)mRotationalSpeed.GetValue(mTotalElapsedTime));
+                    orb.get_planar_rotation_animation().set_rotational_speed(mRotationalSpeed.GetValue(mTotalElapsedTime));
                     
                 }
 

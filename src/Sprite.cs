@@ -463,7 +463,7 @@ namespace Windows_Game_2010_01_23
         {
             // This is the frame center before any scale, in texture pixels. For example, a 64x32
             // frame gives (32, 16).
-            return new Vector2( ((float)m_frame_dimensions.m_width / 2.0f), ((float)m_frame_dimensions.m_height / 2.0f) );
+            return new Vector2( (m_frame_dimensions.m_width / 2.0f), (m_frame_dimensions.m_height / 2.0f) );
         }
 
         //-------------------------------------------------------------------------------------------
@@ -902,11 +902,11 @@ namespace Windows_Game_2010_01_23
             // in case the sprite is larger than the field of view
             if (left < 0 && right > window_width)
             {
-                visible_region.Width = (int)MathExt.round((float)window_width / m_scale);
+                visible_region.Width = (int)MathExt.round(window_width / m_scale);
             }
             if (top < 0 && bottom > window_height)
             {
-                visible_region.Height = (int)MathExt.round((float)window_height / m_scale);
+                visible_region.Height = (int)MathExt.round(window_height / m_scale);
             }
             return visible_region;
         }
@@ -983,7 +983,7 @@ namespace Windows_Game_2010_01_23
         {
             // Only the planar part is normalized. Z is capped at 1 but not normalized, so vertical
             // movement is independent of planar speed.
-            move_direction.Z = (float)Math.Min(move_direction.Z, 1.0f);
+            move_direction.Z = Math.Min(move_direction.Z, 1.0f);
 
             Vector2 planar_move_vector = new Vector2(move_direction.X, move_direction.Y);
             planar_move_vector = MathExt.get_normal(planar_move_vector);

@@ -62,7 +62,7 @@ namespace Windows_Game_2010_01_23
                 , get_planar_position()
                 , target_position))
             {
-                execute_action((Action.Series)mActions[Action.State.Ducking]);
+                execute_action(mActions[Action.State.Ducking]);
             }
         }
 

@@ -226,7 +226,7 @@ namespace Windows_Game_2010_01_23
                     string map_name = map.get_singleton_wrapped_map_name(entity);
                     Vector2 spawn_position = map.get_local_map_position(entity);
 
-                    map.mark_to_spawn((Sprite)to_spawn, map_name, spawn_position);
+                    map.mark_to_spawn(to_spawn, map_name, spawn_position);
 
 
                 }

@@ -24,7 +24,7 @@ namespace Windows_Game_2010_01_23
         }
 
         public Timed_1DMoveActionInfo(IFunction speed, Vector3 direction, float duration, Enum actionState, Enum animationState)
-            : base((Action.State)actionState, (Animation.State)animationState)
+            : base(actionState, animationState)
         {
             mSpeed = speed;
             Direction = direction;
