@@ -216,15 +216,11 @@ namespace Windows_Game_2010_01_23
 
             double elapsed_seconds = game_time.ElapsedGameTime.TotalSeconds;
 
-            Animation.State animation_state = get_animation_state();
-
             // The dash cooldown counts down only while positive and may end slightly below zero;
             // the checks below use <= 0.
             if (mActionCoolDownTimes[Action.State.Dashing] > 0)
             {
-                Dictionary<Action.State, double> cooldown_times;
-                Action.State action_state = Action.State.Dashing;
-                (cooldown_times = mActionCoolDownTimes)[action_state] = cooldown_times[action_state] - elapsed_seconds;
+                mActionCoolDownTimes[Action.State.Dashing] -= elapsed_seconds;
             }
             
 
@@ -232,8 +228,7 @@ namespace Windows_Game_2010_01_23
             Vector3 closest_target_position = map is WrappedMap ? (map as WrappedMap).get_closest_target_position(this, target) : target.get_position();
             Vector2 closest_target_planar_position = new Vector2(closest_target_position.X, closest_target_position.Y);
             
-            Action.State action_state1 = get_action_state();
-            switch (action_state1)
+            switch (get_action_state())
             {
                 case Action.State.Idle:
                     {

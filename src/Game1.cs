@@ -845,14 +845,11 @@ namespace Windows_Game_2010_01_23
                 strength, defense);
             character.set_attributes(attributes);
             character.set_position(125.0f, 245.0f, 0.0f);
-            uint current_frame_width, current_frame_height;
-            character.set_frame_dimensions(current_frame_width = 800, 
-                current_frame_height = 900);
-            float vertical_scale; 
-            // The assignment inside the argument sets vertical_scale to 0.175 before it is used,
-            // so the pivot is (0.175 × 400, 0.175 × 816) = (70, 142.8).
+            character.set_frame_dimensions(800, 900);
+            float vertical_scale = 0.175f;
+            // The pivot is (0.175 × 400, 0.175 × 816) = (70, 142.8).
             character.set_pivot_offset(
-                (vertical_scale = 0.175f) * 400, (vertical_scale * 816.0f));
+                vertical_scale * 400, (vertical_scale * 816.0f));
             // display_scale cancels the character's own scale for attachments: 0.5 / 0.175 ≈
             // 2.857, so attached sprites appear at half their texture size.
             float display_scale = 0.5f / vertical_scale;
