@@ -1163,7 +1163,7 @@ namespace Windows_Game_2010_01_23
                     // While the key is held, the direction is set again only if this axis was
                     // cleared, for example by another key's release, so that an opposite key is
                     // not overridden.
-                    if( entity.get_move_direction_y() == 0 )
+                    if( entity.get_move_direction_y() == Action.STOP )
                         Action.move_up( entity, action );
                     break;
                 case Control.CallState.RELEASE:
@@ -1195,7 +1195,7 @@ namespace Windows_Game_2010_01_23
                     Action.move_down( entity, action );
                     break;
                 case Control.CallState.REPEAT:
-                    if( entity.get_move_direction_y() == 0 )
+                    if( entity.get_move_direction_y() == Action.STOP )
                         Action.move_down( entity, action );
                     break;
                 case Control.CallState.RELEASE:
@@ -1224,7 +1224,7 @@ namespace Windows_Game_2010_01_23
                     Action.move_left( entity, action );
                     break;
                 case Control.CallState.REPEAT:
-                    if( entity.get_move_direction_x() == 0 )
+                    if( entity.get_move_direction_x() == Action.STOP )
                         Action.move_left( entity, action );
                     
                     break;
@@ -1254,7 +1254,7 @@ namespace Windows_Game_2010_01_23
                     Action.move_right( entity, action );
                     break;
                 case Control.CallState.REPEAT:
-                    if( entity.get_move_direction_x() == 0 )
+                    if( entity.get_move_direction_x() == Action.STOP )
                         Action.move_right( entity, action );
 
                     break;
@@ -1481,7 +1481,7 @@ namespace Windows_Game_2010_01_23
             switch( call_state )
             {
                 case Control.CallState.NEW:
-                    entity.set_move_direction_z( 1 );
+                    entity.set_move_direction_z( Action.MOVE_OUT );
                     return Action.process_jump( entity, call_state, elapsed_time, action );
                 default:
                     break;
@@ -1496,7 +1496,7 @@ namespace Windows_Game_2010_01_23
             // Rising and falling are driven by the entity's move direction on z, not by this step.
             if( entity.get_position_z() >= entity.get_jump_height() )
             {
-                entity.set_move_direction_z( -1 );
+                entity.set_move_direction_z( Action.MOVE_IN );
                 return Action.process_fall( entity, call_state, elapsed_time, action );
             }
 

@@ -65,8 +65,8 @@ namespace Windows_Game_2010_01_23
 				return new Rectangle(
 						(int) Math.Floor(position.X),
 						(int) Math.Floor(position.Y),
-						(int) Math.Ceiling(1280f / this.get_zoom_ratio()) ,
-						(int) Math.Ceiling(720f  / this.get_zoom_ratio()));
+						(int) Math.Ceiling(Global.SCENE_WIDTH / this.get_zoom_ratio()) ,
+						(int) Math.Ceiling(Global.SCENE_HEIGHT  / this.get_zoom_ratio()));
 			}
 			public bool can_see(Rectangle region)
 			{
@@ -105,8 +105,8 @@ namespace Windows_Game_2010_01_23
 				int down 	= (int) Math.Floor(position.Y);
 				int up 		= down + region.Height;
 
-				int   WIDTH = 1280;
-				int HEIGHT = 720;
+				int   WIDTH = Global.SCENE_WIDTH;
+				int HEIGHT = Global.SCENE_HEIGHT;
 
 				if ((left < 0 || WIDTH  <= left) && (right <= 0 || WIDTH  < right) && (left >= 0 || right <= WIDTH )) 	return Rectangle.Empty;
 				if ((down < 0 || HEIGHT <= down) && (up    <= 0 || HEIGHT < up)	  && (down >= 0 || up    <= HEIGHT)) 	return Rectangle.Empty;
@@ -196,7 +196,7 @@ namespace Windows_Game_2010_01_23
 			Vector2 pivot_position = pivot_sprite.get_screen_position();
 
 			// [Center-Settled Camera Margin]
-			Vector2 screen_center			 = new Vector2(1280f / 2f, 720f / 2f);	// Game Scene Screen Half of Width and Height of Screen Size..
+			Vector2 screen_center			 = new Vector2(Global.SCENE_WIDTH / 2f, Global.SCENE_HEIGHT / 2f);	// Game Scene Screen Half of Width and Height of Screen Size..
 
 			//
 			// [Sprite-in-Game Scene Check]
@@ -315,8 +315,8 @@ namespace Windows_Game_2010_01_23
 				max_width  += right_most == pivot_sprite ? 0f : right_most.get_width();
 			}
 
-			float	screen_vertical_range_width  = 1280f - 1f * (padding.X + padding.X);
-			float	screen_horizontal_range_width 	 = 720f  - 1f * (padding.Y + padding.Y);
+			float	screen_vertical_range_width  = Global.SCENE_WIDTH - 1f * (padding.X + padding.X);
+			float	screen_horizontal_range_width 	 = Global.SCENE_HEIGHT  - 1f * (padding.Y + padding.Y);
 
 			float	game_scene_width 	= right - left;
 			float game_scene_height = down  - up;
@@ -335,8 +335,8 @@ namespace Windows_Game_2010_01_23
 			// Zoom that fits the scene and its padding on both sides: e.g. a 600 px wide scene
 			// with 32 px padding gives 1280 / 664 ≈ 1.93 across; the smaller of the two axes is
 			// used so that both fit.
-			float x = 1280f / ( game_scene_width  + 1f * (padding.X + padding.X) );
-			float y = 720f  / ( game_scene_height + 1f * (padding.Y + padding.Y) );
+			float x = Global.SCENE_WIDTH / ( game_scene_width  + 1f * (padding.X + padding.X) );
+			float y = Global.SCENE_HEIGHT  / ( game_scene_height + 1f * (padding.Y + padding.Y) );
 
 			// [Min Zoom Ratio is 1]
 			float zoom_ratio = Math.Min(x, y);
@@ -357,8 +357,8 @@ namespace Windows_Game_2010_01_23
 			Vector2 padding_prev = padding;
 
 			// NOTE : Minimum..
-			padding.X = Math.Max( (1280f - screen_vertical_range_width)   / (2f * zoom_ratio), padding.X );
-			padding.Y =	Math.Max( (720f  - screen_horizontal_range_width) / (2f * zoom_ratio), padding.Y );
+			padding.X = Math.Max( (Global.SCENE_WIDTH - screen_vertical_range_width)   / (2f * zoom_ratio), padding.X );
+			padding.Y =	Math.Max( (Global.SCENE_HEIGHT  - screen_horizontal_range_width) / (2f * zoom_ratio), padding.Y );
 
 			Vector2 rebased_position_add_vec = Vector2.Zero;
 
@@ -374,41 +374,41 @@ namespace Windows_Game_2010_01_23
 					// lies further left than the pivot's padded left edge.
 					if (left > pivot_left - padding.X) 
 					{
-						if (1280f < zoom_ratio * (pivot_right + padding.X - left))
+						if (Global.SCENE_WIDTH < zoom_ratio * (pivot_right + padding.X - left))
 						{
 							// If the pivot plus padding would spill past the right edge, the shift
 							// is split halfway between keeping the pivot's left edge and keeping
 							// its padded right edge inside 1280.
-							rebased_position_add_vec.X = (pivot_left - left + zoom_ratio * (pivot_right + padding.X + padding.X - left) - 1280f) / 2f;
+							rebased_position_add_vec.X = (pivot_left - left + zoom_ratio * (pivot_right + padding.X + padding.X - left) - Global.SCENE_WIDTH) / 2f;
 						}
 						else
 						{
 							rebased_position_add_vec.X = pivot_left - left;
 						}
 					}
-					else if (1280f < zoom_ratio * (pivot_right + padding.X + padding.X - left))
+					else if (Global.SCENE_WIDTH < zoom_ratio * (pivot_right + padding.X + padding.X - left))
 					{
 						// The pivot already sits at the scene's left, so the shift only pushes the
 						// view far enough right to keep the pivot's padded right edge within 1280.
-						rebased_position_add_vec.X = zoom_ratio * (pivot_right + padding.X + padding.X - left) - 1280f;
+						rebased_position_add_vec.X = zoom_ratio * (pivot_right + padding.X + padding.X - left) - Global.SCENE_WIDTH;
 					}
 				}
 				if (padding.Y == padding_prev.Y)
 				{
 					if (up > pivot_up - padding.Y) 
 					{
-						if (720f < zoom_ratio * (pivot_down + padding.Y + padding.Y - up))
+						if (Global.SCENE_HEIGHT < zoom_ratio * (pivot_down + padding.Y + padding.Y - up))
 						{
-							rebased_position_add_vec.Y = (pivot_up - up + zoom_ratio * (pivot_down + padding.Y + padding.Y - up) - 720f) / 2f;
+							rebased_position_add_vec.Y = (pivot_up - up + zoom_ratio * (pivot_down + padding.Y + padding.Y - up) - Global.SCENE_HEIGHT) / 2f;
 						}
 						else
 						{
 							rebased_position_add_vec.Y = pivot_up - up;
 						}
 					}
-					else if (720f < zoom_ratio * (pivot_down + padding.Y + padding.Y - up)) 
+					else if (Global.SCENE_HEIGHT < zoom_ratio * (pivot_down + padding.Y + padding.Y - up)) 
 					{
-						rebased_position_add_vec.Y = zoom_ratio * (pivot_down + padding.Y + padding.Y - up) - 720f;
+						rebased_position_add_vec.Y = zoom_ratio * (pivot_down + padding.Y + padding.Y - up) - Global.SCENE_HEIGHT;
 					}
 				}
 			}
@@ -432,7 +432,7 @@ namespace Windows_Game_2010_01_23
 		}
 		static public Camera.Info get_centered_camera(Rectangle pivot, Vector2 pivot_position)
 		{
-			Vector2 screen_center = new Vector2(1280f / 2f, 720f / 2f);	// Game Scene Screen Half of Width and Height of Screen Size..
+			Vector2 screen_center = new Vector2(Global.SCENE_WIDTH / 2f, Global.SCENE_HEIGHT / 2f);	// Game Scene Screen Half of Width and Height of Screen Size..
 
 			Camera.Info info = new Camera.Info();
 			info.set_screen_position(pivot_position - screen_center);
@@ -542,8 +542,8 @@ namespace Windows_Game_2010_01_23
 				max_width	 += right_most == pivot ? 0f : right_most.Right - right_most.Left;
 			}
 
-			float	screen_vertical_range_width	 		 = 1280f - 1f * (padding.X + padding.X);
-			float	screen_horizontal_range_width 	 = 720f  - 1f * (padding.Y + padding.Y);
+			float	screen_vertical_range_width	 		 = Global.SCENE_WIDTH - 1f * (padding.X + padding.X);
+			float	screen_horizontal_range_width 	 = Global.SCENE_HEIGHT  - 1f * (padding.Y + padding.Y);
 
 			float	game_scene_width 	= right - left;
 			float game_scene_height = down  - up;
@@ -556,8 +556,8 @@ namespace Windows_Game_2010_01_23
 			}
 
 
-			float x = 1280f / ( game_scene_width  + 1f * (padding.X + padding.X) );
-			float y = 720f  / ( game_scene_height + 1f * (padding.Y + padding.Y) );
+			float x = Global.SCENE_WIDTH / ( game_scene_width  + 1f * (padding.X + padding.X) );
+			float y = Global.SCENE_HEIGHT  / ( game_scene_height + 1f * (padding.Y + padding.Y) );
 
 			// [Min Zoom Ratio is 1]
 			float zoom_ratio = Math.Min(x, y);
@@ -576,8 +576,8 @@ namespace Windows_Game_2010_01_23
 			Vector2 padding_prev = padding;
 
 			// NOTE : Minimum..
-			padding.X = Math.Max( (1280f - screen_vertical_range_width)   / (2f * zoom_ratio), padding.X );
-			padding.Y =	Math.Max( (720f  - screen_horizontal_range_width) / (2f * zoom_ratio), padding.Y );
+			padding.X = Math.Max( (Global.SCENE_WIDTH - screen_vertical_range_width)   / (2f * zoom_ratio), padding.X );
+			padding.Y =	Math.Max( (Global.SCENE_HEIGHT  - screen_horizontal_range_width) / (2f * zoom_ratio), padding.Y );
 
 			Vector2 rebased_position_add_vec = Vector2.Zero;
 
@@ -587,36 +587,36 @@ namespace Windows_Game_2010_01_23
 				{
 					if (left > pivot.Left - padding.X) 
 					{
-						if (1280f < zoom_ratio * (pivot.Right + padding.X - left))
+						if (Global.SCENE_WIDTH < zoom_ratio * (pivot.Right + padding.X - left))
 						{
-							rebased_position_add_vec.X = (pivot.Left - left + zoom_ratio * (pivot.Right + padding.X + padding.X - left) - 1280f) / 2f;
+							rebased_position_add_vec.X = (pivot.Left - left + zoom_ratio * (pivot.Right + padding.X + padding.X - left) - Global.SCENE_WIDTH) / 2f;
 						}
 						else
 						{
 							rebased_position_add_vec.X = pivot.Left - left;
 						}
 					}
-					else if (1280f < zoom_ratio * (pivot.Right + padding.X + padding.X - left))
+					else if (Global.SCENE_WIDTH < zoom_ratio * (pivot.Right + padding.X + padding.X - left))
 					{
-						rebased_position_add_vec.X = zoom_ratio * (pivot.Right + padding.X + padding.X - left) - 1280f;
+						rebased_position_add_vec.X = zoom_ratio * (pivot.Right + padding.X + padding.X - left) - Global.SCENE_WIDTH;
 					}
 				}
 				if (padding.Y == padding_prev.Y)
 				{
 					if (up > pivot.Top - padding.Y) 
 					{
-						if (720f < zoom_ratio * (pivot.Bottom + padding.Y + padding.Y - up))
+						if (Global.SCENE_HEIGHT < zoom_ratio * (pivot.Bottom + padding.Y + padding.Y - up))
 						{
-							rebased_position_add_vec.Y = (pivot.Top - up + zoom_ratio * (pivot.Bottom + padding.Y + padding.Y - up) - 720f) / 2f;
+							rebased_position_add_vec.Y = (pivot.Top - up + zoom_ratio * (pivot.Bottom + padding.Y + padding.Y - up) - Global.SCENE_HEIGHT) / 2f;
 						}
 						else
 						{
 							rebased_position_add_vec.Y = pivot.Top - up;
 						}
 					}
-					else if (720f < zoom_ratio * (pivot.Bottom + padding.Y + padding.Y - up)) 
+					else if (Global.SCENE_HEIGHT < zoom_ratio * (pivot.Bottom + padding.Y + padding.Y - up)) 
 					{
-						rebased_position_add_vec.Y = zoom_ratio * (pivot.Bottom + padding.Y + padding.Y - up) - 720f;
+						rebased_position_add_vec.Y = zoom_ratio * (pivot.Bottom + padding.Y + padding.Y - up) - Global.SCENE_HEIGHT;
 					}
 				}
 			}
@@ -641,12 +641,12 @@ namespace Windows_Game_2010_01_23
 			{
 				// The width subtracted here is the pivot's, not the right-hand object's, so this
 				// span is measured differently from the mirrored case below.
-				if (padding.X - dif - pivot_sprite.get_width() > 1280f)
+				if (padding.X - dif - pivot_sprite.get_width() > Global.SCENE_WIDTH)
 				{
 					return false;
 				}
 			}
-			else if (padding.X + dif - other_sprite.get_width() > 1280f)
+			else if (padding.X + dif - other_sprite.get_width() > Global.SCENE_WIDTH)
 			{
 				return false;
 			}
@@ -654,12 +654,12 @@ namespace Windows_Game_2010_01_23
 			dif = pivot_position.Y - other_position.Y;
 			if (dif < 0f)
 			{
-				if (padding.Y - dif - pivot_sprite.get_height() > 720f)
+				if (padding.Y - dif - pivot_sprite.get_height() > Global.SCENE_HEIGHT)
 				{
 					return false;
 				}
 			}
-			else if (padding.Y + dif - other_sprite.get_height() > 720f)
+			else if (padding.Y + dif - other_sprite.get_height() > Global.SCENE_HEIGHT)
 			{
 				return false;
 			}
@@ -671,7 +671,7 @@ namespace Windows_Game_2010_01_23
 			if (dif < 0f)
 			{
 				float width = pivot.Right - pivot.Left;
-				if (padding.X - dif - width > 1280f)
+				if (padding.X - dif - width > Global.SCENE_WIDTH)
 				{
 					return false;
 				}
@@ -679,7 +679,7 @@ namespace Windows_Game_2010_01_23
 			else
 			{
 				float width = other.Right - other.Left;
-				if (padding.X + dif - width > 1280f)
+				if (padding.X + dif - width > Global.SCENE_WIDTH)
 				{
 					return false;
 				}
@@ -689,7 +689,7 @@ namespace Windows_Game_2010_01_23
 			if (dif < 0f)
 			{
 				float height = pivot.Bottom - pivot.Top;
-				if (padding.Y - dif - height > 720f)
+				if (padding.Y - dif - height > Global.SCENE_HEIGHT)
 				{
 					return false;
 				}
@@ -697,7 +697,7 @@ namespace Windows_Game_2010_01_23
 			else
 			{
 				float height = other.Bottom - other.Top;
-				if (padding.Y + dif - height > 720f)
+				if (padding.Y + dif - height > Global.SCENE_HEIGHT)
 				{
 				 	return false;
 				}
@@ -710,8 +710,8 @@ namespace Windows_Game_2010_01_23
 			float height = pivot_sprite.get_height();
 			float width  = pivot_sprite.get_width();
 
-			float screen_width  = 1280f;
-			float screen_height = 720f;
+			float screen_width  = Global.SCENE_WIDTH;
+			float screen_height = Global.SCENE_HEIGHT;
 
 			// NOTE : 0.05f == screen_pivot_padding_ratio..
 			//        The padding is the smaller of the sprite-based padding and the screen-based padding..
@@ -733,15 +733,13 @@ namespace Windows_Game_2010_01_23
 			float height = pivot.Bottom - pivot.Top;
 			float width  = pivot.Right  - pivot.Left;
 
-			float screen_width  = 1280f;
-			float screen_height = 720f;
+			float screen_width  = Global.SCENE_WIDTH;
+			float screen_height = Global.SCENE_HEIGHT;
 
 			// NOTE : 0.05f == screen_pivot_padding_ratio..
 			//        The padding is the smaller of the sprite-based padding and the screen-based padding..
 			float		padding 	 = PADDING_RATIO_SPRITE * Math.Min(width, height);
-			// This uses the 0.05 literal in place of PADDING_RATIO_SCREEN; both are currently
-			// equal.
-			Vector2 default_padding = 	0.05f * new Vector2(screen_width, screen_height);		
+			Vector2 default_padding = 	PADDING_RATIO_SCREEN * new Vector2(screen_width, screen_height);		
 			if (padding < default_padding.X || padding < default_padding.Y)
 			{
 				default_padding.X = padding;

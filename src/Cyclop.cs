@@ -462,7 +462,7 @@ namespace Windows_Game_2010_01_23
 
             IFunction3 function_path = new LinearFunction3(origin, direction);
             IMovementPath movement_path = new DeprecatedMovementPath(function_path);
-            ai = CreateProjectile(animation_info, 0.0f, movement_path, scale_factor * 1.2f);
+            ai = CreateProjectile(animation_info, COLLISION_HEIGHT, movement_path, scale_factor * 1.2f);
             action_series.add(ai);
 
             function_path = new LinearFunction3();

@@ -1034,8 +1034,8 @@ namespace Windows_Game_2010_01_23
             rotation_animation_info.set_duration(0.20f);
             // These two angles are π/2 and 3π/2, so the second rotation turns the orb half a
             // revolution over 0.15 s.
-            rotation_animation_info_2 = new RotationAnimation.Info(1.5707964f,
-                4.712389f);
+            rotation_animation_info_2 = new RotationAnimation.Info(MathHelper.PiOver2,
+                3 * MathHelper.PiOver2);
             rotation_animation_info_2.set_duration(0.15f);
             animation_state_info = new Animation.Info(10, 12, false);
             animation_state_info.set_frame_duration(0.02f);

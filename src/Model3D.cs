@@ -21,7 +21,7 @@ namespace Windows_Game_2010_01_23
         /// The 1280x720 orthographic volume matches the screen size the draw code centres on, so
         /// one world unit is one pixel; the camera sits 50000 out, inside the 1..100000 clip range.
         /// </summary>
-        private static Matrix m_projection_matrix = Matrix.CreateOrthographic(1280, 720, m_near_plane_distance, m_far_plane_distance);
+        private static Matrix m_projection_matrix = Matrix.CreateOrthographic(Global.SCENE_WIDTH, Global.SCENE_HEIGHT, m_near_plane_distance, m_far_plane_distance);
 
         private float m_rotation_about_x;
         private float m_rotation_about_y;
@@ -172,7 +172,7 @@ namespace Windows_Game_2010_01_23
 
                     // Moves screen coordinates so the screen centre is the origin, e.g. (640, 360)
                     // becomes (0, 0) and (0, 0) becomes (-640, -360).
-                    Vector3 translate = new Vector3(transformed_position - new Vector2(1280, 720) / 2, depth);
+                    Vector3 translate = new Vector3(transformed_position - new Vector2(Global.SCENE_WIDTH, Global.SCENE_HEIGHT) / 2, depth);
                     // Screen Y points down and world Y points up.
                     translate.Y = -translate.Y;
 

@@ -275,8 +275,7 @@ namespace Windows_Game_2010_01_23
         {
 
             IFunction3 direction_function = new LinearFunction3();
-            // The second argument reuses DEFAULT_ORB_SCALE as a speed coefficient, not as a scale.
-            IFunction speed_function = new LinearFunction(0.5f, DEFAULT_ORB_SCALE);
+            IFunction speed_function = new LinearFunction(0.5f, 0.6f);
 
             BasicActionInfo basic_move = new Timed_MoveActionInfo(direction_function, speed_function, 0.4f, Action.State.Running, Animation.State.Running);
             basic_move.set_face_direction_handler(Direction.current_direction);

@@ -848,8 +848,8 @@ namespace Windows_Game_2010_01_23
             int top = (int)MathExt.round(pos.Y - pos.Z);
             int bottom = top + (int)MathExt.round( ( m_draw_region.Height - 1) * m_scale ); 
 
-            int window_width = 1280;
-            int window_height = 720;
+            int window_width = Global.SCENE_WIDTH;
+            int window_height = Global.SCENE_HEIGHT;
             // The sprite is culled to an empty rectangle when both edges fall outside the window
             // on one axis. The exception is when it spans the whole window on that axis.
             if( (left < 0 || left >= window_width) && ( right <= 0 || right > window_width) )

@@ -65,7 +65,7 @@ namespace Windows_Game_2010_01_23
                 // rotation; otherwise it stays zero and cancels the X part of the offset below.
                 if (vertical_rotation != 0)
                 {
-                    vertical_rotation_position_offset = MathExt.get_vector(planar_rotation + 1.5707964f);
+                    vertical_rotation_position_offset = MathExt.get_vector(planar_rotation + MathExt.PI_OVER_2);
                 }
                 // Compute the offset of the position in order to simulate verticality.
                 Vector2 misc_position_offset = Vector2.Zero;
