@@ -96,8 +96,8 @@ namespace Windows_Game_2010_01_23
             this.mMoveFunction.StartPosition = entity.get_position();
 
             Vector3 face_direction = entity.get_face_direction();
-            Vector3 move_direction = new Vector3(face_direction.Y, -face_direction.X, 0);
-            this.mMoveFunction.SetDirection(face_direction, move_direction);
+            Vector3 right = new Vector3(face_direction.Y, -face_direction.X, 0);
+            this.mMoveFunction.SetDirection(face_direction, right);
 
             return Process(entity, call_state, elapsed_time, action);
         }

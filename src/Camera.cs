@@ -315,8 +315,8 @@ namespace Windows_Game_2010_01_23
 				max_width  += right_most == pivot_sprite ? 0f : right_most.get_width();
 			}
 
-			float	screen_vertical_range_width  = Global.SCENE_WIDTH - 1f * (padding.X + padding.X);
-			float	screen_horizontal_range_width 	 = Global.SCENE_HEIGHT  - 1f * (padding.Y + padding.Y);
+			float	screen_range_width  = Global.SCENE_WIDTH - 1f * (padding.X + padding.X);
+			float	screen_range_height 	 = Global.SCENE_HEIGHT  - 1f * (padding.Y + padding.Y);
 
 			float	game_scene_width 	= right - left;
 			float game_scene_height = down  - up;
@@ -325,8 +325,8 @@ namespace Windows_Game_2010_01_23
 			// outermost objects and one padding, it is too large to frame, and the camera stays
 			// centred on the pivot at zoom 1.
 			if (
-				1f * game_scene_width 	>= screen_vertical_range_width  + 1f * (max_width  + padding.X) ||
-				1f * game_scene_height >= screen_horizontal_range_width + 1f * (max_height + padding.Y))
+				1f * game_scene_width 	>= screen_range_width  + 1f * (max_width  + padding.X) ||
+				1f * game_scene_height >= screen_range_height + 1f * (max_height + padding.Y))
 			{
 				return info;
 			}
@@ -351,14 +351,14 @@ namespace Windows_Game_2010_01_23
 				zoom_ratio = MAX_ZOOM_RATIO;
 			}
 
-			screen_vertical_range_width  = game_scene_width  * zoom_ratio;
-			screen_horizontal_range_width = game_scene_height * zoom_ratio;
+			screen_range_width  = game_scene_width  * zoom_ratio;
+			screen_range_height = game_scene_height * zoom_ratio;
 
 			Vector2 padding_prev = padding;
 
 			// NOTE : Minimum..
-			padding.X = Math.Max( (Global.SCENE_WIDTH - screen_vertical_range_width)   / (2f * zoom_ratio), padding.X );
-			padding.Y =	Math.Max( (Global.SCENE_HEIGHT  - screen_horizontal_range_width) / (2f * zoom_ratio), padding.Y );
+			padding.X = Math.Max( (Global.SCENE_WIDTH - screen_range_width)   / (2f * zoom_ratio), padding.X );
+			padding.Y =	Math.Max( (Global.SCENE_HEIGHT  - screen_range_height) / (2f * zoom_ratio), padding.Y );
 
 			Vector2 rebased_position_add_vec = Vector2.Zero;
 
@@ -542,15 +542,15 @@ namespace Windows_Game_2010_01_23
 				max_width	 += right_most == pivot ? 0f : right_most.Right - right_most.Left;
 			}
 
-			float	screen_vertical_range_width	 		 = Global.SCENE_WIDTH - 1f * (padding.X + padding.X);
-			float	screen_horizontal_range_width 	 = Global.SCENE_HEIGHT  - 1f * (padding.Y + padding.Y);
+			float	screen_range_width	 		 = Global.SCENE_WIDTH - 1f * (padding.X + padding.X);
+			float	screen_range_height 	 = Global.SCENE_HEIGHT  - 1f * (padding.Y + padding.Y);
 
 			float	game_scene_width 	= right - left;
 			float game_scene_height = down  - up;
 
 			if (
-				1f * game_scene_width 	>= screen_vertical_range_width  + 1f * (max_width  + padding.X) ||
-				1f * game_scene_height >= screen_horizontal_range_width + 1f * (max_height + padding.Y))
+				1f * game_scene_width 	>= screen_range_width  + 1f * (max_width  + padding.X) ||
+				1f * game_scene_height >= screen_range_height + 1f * (max_height + padding.Y))
 			{
 				return info;
 			}
@@ -570,14 +570,14 @@ namespace Windows_Game_2010_01_23
 				zoom_ratio = MAX_ZOOM_RATIO;
 			}
 
-			screen_vertical_range_width   = game_scene_width  * zoom_ratio;
-			screen_horizontal_range_width = game_scene_height * zoom_ratio;
+			screen_range_width   = game_scene_width  * zoom_ratio;
+			screen_range_height = game_scene_height * zoom_ratio;
 
 			Vector2 padding_prev = padding;
 
 			// NOTE : Minimum..
-			padding.X = Math.Max( (Global.SCENE_WIDTH - screen_vertical_range_width)   / (2f * zoom_ratio), padding.X );
-			padding.Y =	Math.Max( (Global.SCENE_HEIGHT  - screen_horizontal_range_width) / (2f * zoom_ratio), padding.Y );
+			padding.X = Math.Max( (Global.SCENE_WIDTH - screen_range_width)   / (2f * zoom_ratio), padding.X );
+			padding.Y =	Math.Max( (Global.SCENE_HEIGHT  - screen_range_height) / (2f * zoom_ratio), padding.Y );
 
 			Vector2 rebased_position_add_vec = Vector2.Zero;
 

@@ -230,8 +230,8 @@ namespace Windows_Game_2010_01_23
                 // With z == 0 both vertical values stay 0 and the contact sits at a's height.
             }
 
-            float horizontal_overlap = (float)Math.Sqrt(a_to_b_smag);
-            float radii_overlap = radii - horizontal_overlap;
+            float horizontal_distance = (float)Math.Sqrt(a_to_b_smag);
+            float radii_overlap = radii - horizontal_distance;
             // The contact point sits midway through the radial overlap; for radii 2 and 1 at
             // distance 2, the overlap is 1 and the point is 1.5 from a.
             float move_horizontal = a_radius - radii_overlap / 2;
@@ -306,8 +306,8 @@ namespace Windows_Game_2010_01_23
                 return -1;
             }
 
-            float horizontal_overlap = (float)Math.Sqrt(a_to_b_smag);
-            float radii_overlap = radii - horizontal_overlap;
+            float horizontal_distance = (float)Math.Sqrt(a_to_b_smag);
+            float radii_overlap = radii - horizontal_distance;
             // Sum of radii minus the distance between centres; for radii 2 and 1 at distance 2
             // this is 1, and touching cylinders give 0.
             return radii_overlap;

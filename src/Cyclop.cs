@@ -535,12 +535,12 @@ namespace Windows_Game_2010_01_23
             set_scale(get_scale() * 1.1f);
             set_action_state(Action.State.Dying);
 
-            float initial_value = -3.0f;
-            float lower_limit = 1.0f;
-            IFunction shake_function = new LinearFunction(initial_value, lower_limit);
+            float slope = -3.0f;
+            float start_alpha = 1.0f;
+            IFunction alpha_function = new LinearFunction(slope, start_alpha);
             // Alpha 1 - 3t reaches 0 at t = 1/3 s, which is used as the fade duration.
-            float multiplier = -lower_limit / initial_value;
-            Action.Info ai = new Timed_DeathAction(shake_function, multiplier, Action.State.Dying, Animation.State.Idle);
+            float time_duration = -start_alpha / slope;
+            Action.Info ai = new Timed_DeathAction(alpha_function, time_duration, Action.State.Dying, Animation.State.Idle);
             ai.add_action_state_executable_from(Action.State.Dying);
             execute_action(ai);
         }

@@ -643,15 +643,15 @@ namespace Windows_Game_2010_01_23
             // units in total; only the symmetry axis and height offset differ between shots.
             Vector3 origin_projectile_field_offset = new Vector3(-25.0f, 0.0f, 0.0f);
             Vector3 destination_projectile_field_offset = new Vector3(275.0f, 0.0f, 0.0f);
-            float coefficient_a, coefficient_b;
-            coefficient_a = 0.0f;
-            coefficient_b = 0.0f;
+            float x_offset, y_offset;
+            x_offset = 0.0f;
+            y_offset = 0.0f;
             Vector3 symmetry_field_axis = new Vector3(0, 1, 0);
             float height_offset = 100.0f;
             // The five paths differ by axis sign and height offset (+100, +200, -100, -200, +50),
             // giving a fan of arcs above and below the straight line.
             IFunction3 movement_path_function = new QuadraticFunction3(origin_projectile_field_offset,
-                destination_projectile_field_offset, coefficient_a, coefficient_b, symmetry_field_axis, height_offset);
+                destination_projectile_field_offset, x_offset, y_offset, symmetry_field_axis, height_offset);
             IMovementPath projectile_movement_path = new DeprecatedMovementPath(movement_path_function);
             
             // Each fireball's beginning delay (0, 0.18, 0.12, 0.25, 0.08 s) sets when it fires
@@ -664,7 +664,7 @@ namespace Windows_Game_2010_01_23
             symmetry_field_axis = new Vector3(0, 1, 0);
             height_offset = 200.0f;
             movement_path_function = new QuadraticFunction3(origin_projectile_field_offset,
-                destination_projectile_field_offset, coefficient_a, coefficient_b, symmetry_field_axis, height_offset);
+                destination_projectile_field_offset, x_offset, y_offset, symmetry_field_axis, height_offset);
             projectile_movement_path = new DeprecatedMovementPath(movement_path_function);
             
             action_info = CreateProjectile(animation_info, 0, projectile_movement_path);
@@ -674,7 +674,7 @@ namespace Windows_Game_2010_01_23
             symmetry_field_axis = new Vector3(0, -1, 0);
             height_offset = 100.0f;
             movement_path_function = new QuadraticFunction3(origin_projectile_field_offset,
-                destination_projectile_field_offset, coefficient_a, coefficient_b, symmetry_field_axis, height_offset);
+                destination_projectile_field_offset, x_offset, y_offset, symmetry_field_axis, height_offset);
             projectile_movement_path = new DeprecatedMovementPath(movement_path_function);
 
             action_info = CreateProjectile(animation_info, 0, projectile_movement_path);
@@ -684,7 +684,7 @@ namespace Windows_Game_2010_01_23
             symmetry_field_axis = new Vector3(0, -1, 0);
             height_offset = 200.0f;
             movement_path_function = new QuadraticFunction3(origin_projectile_field_offset,
-                destination_projectile_field_offset, coefficient_a, coefficient_b, symmetry_field_axis, height_offset);
+                destination_projectile_field_offset, x_offset, y_offset, symmetry_field_axis, height_offset);
             projectile_movement_path = new DeprecatedMovementPath(movement_path_function);
             
             action_info = CreateProjectile(animation_info, 0, projectile_movement_path);
@@ -694,7 +694,7 @@ namespace Windows_Game_2010_01_23
             symmetry_field_axis = new Vector3(0, 1, 0);
             height_offset = 50.0f;
             movement_path_function = new QuadraticFunction3(origin_projectile_field_offset,
-                destination_projectile_field_offset, coefficient_a, coefficient_b, symmetry_field_axis, height_offset);
+                destination_projectile_field_offset, x_offset, y_offset, symmetry_field_axis, height_offset);
             projectile_movement_path = new DeprecatedMovementPath(movement_path_function);
             
             action_info = CreateProjectile(animation_info, 0, projectile_movement_path);

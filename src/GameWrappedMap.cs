@@ -243,8 +243,8 @@ namespace Windows_Game_2010_01_23
                     {
                         mark_to_spawn(playerCharacter, map_name, player_spawn_position);
 
-                        Vector2 local_map_position = this.get_global_map_position(map_name, player_spawn_position);
-                        playerCharacter.set_planar_position(local_map_position);
+                        Vector2 global_map_position = this.get_global_map_position(map_name, player_spawn_position);
+                        playerCharacter.set_planar_position(global_map_position);
 
                     
                     }

@@ -13,8 +13,8 @@ namespace Windows_Game_2010_01_23
         public delegate void MouseClickHandler(int x, int y);
         public delegate void MouseDragHandler(int x, int y, int dx, int dy);
 
-        private MouseClickHandler c;
-        private MouseDragHandler d;
+        private MouseClickHandler click_handler;
+        private MouseDragHandler drag_handler;
 
         public event MouseClickHandler OnClick
         {
@@ -23,14 +23,14 @@ namespace Windows_Game_2010_01_23
                 // Handler changes are made under a lock on the element itself.
                 lock (this)
                 {
-                    c += value;
+                    click_handler += value;
                 }
             }
             remove
             {
                 lock (this)
                 {
-                    c -= value;
+                    click_handler -= value;
                 }
             }
         }
@@ -41,14 +41,14 @@ namespace Windows_Game_2010_01_23
             {
                 lock (this)
                 {
-                    d += value;
+                    drag_handler += value;
                 }
             }
             remove
             {
                 lock (this)
                 {
-                    d -= value;
+                    drag_handler -= value;
                 }
             }
         }
@@ -94,9 +94,9 @@ namespace Windows_Game_2010_01_23
                         break;
                     }
                 }
-                if (activate_cur && c != null)
+                if (activate_cur && click_handler != null)
                 {
-                    c(x, y);
+                    click_handler(x, y);
                 }
             }
         }
@@ -118,9 +118,9 @@ namespace Windows_Game_2010_01_23
                         return;
                     }
                 }
-                if (activate_cur && d != null)
+                if (activate_cur && drag_handler != null)
                 {
-                    d(x, y, dx, dy);
+                    drag_handler(x, y, dx, dy);
                 }
             }
         }

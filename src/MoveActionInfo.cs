@@ -61,8 +61,8 @@ namespace Windows_Game_2010_01_23
             {
                 // Movement from outside this action since the last step, such as a push, is added
                 // up and kept on top of the path.
-                Vector3 _posOffset = entity.get_position() - mPrevPos;
-                mPosOffset += _posOffset;
+                Vector3 deltaPos = entity.get_position() - mPrevPos;
+                mPosOffset += deltaPos;
                 mTotalElapsedTime += elapsed_time;
                 // With a constant speed of 2, a 1.5 s total and speed attribute 3, range is 2 *
                 // 1.5 * 3 = 9 along the path.

@@ -16,10 +16,9 @@ namespace Windows_Game_2010_01_23
     {
         private List<AnimationAttachment.Info> mOrbs = new List<AnimationAttachment.Info>();
         /// <summary>
-        /// Not a constant: it grows each frame and is also the radius used for the player entry
-        /// check.
+        /// Grows each frame and is also the radius used for the player entry check.
         /// </summary>
-        private float ORB_RADIUS = 10;
+        private float mOrbRadius = 10;
         private bool mAddedOrbAttachments = false;
         private float mNormalOrbSpeed = .75f;
         private const float DEFAULT_ORB_SCALE = .6f;
@@ -103,14 +102,14 @@ namespace Windows_Game_2010_01_23
                             // The check and increment sit inside the loop, so the radius grows
                             // once per orb per frame, 120 units a second with 12 orbs, until it
                             // reaches 300.
-                            if (ORB_RADIUS < ORB_EXPANDED_RADIUS)
+                            if (mOrbRadius < ORB_EXPANDED_RADIUS)
                             {
-                                ORB_RADIUS += 10 * (float)game_time.ElapsedGameTime.TotalSeconds;
-                                if (ORB_RADIUS > ORB_EXPANDED_RADIUS)
+                                mOrbRadius += 10 * (float)game_time.ElapsedGameTime.TotalSeconds;
+                                if (mOrbRadius > ORB_EXPANDED_RADIUS)
                                 {
-                                    ORB_RADIUS = ORB_EXPANDED_RADIUS;
+                                    mOrbRadius = ORB_EXPANDED_RADIUS;
                                 }
-                                orb.set_fundamental_position(new Vector3(ORB_RADIUS, 0, 0));
+                                orb.set_fundamental_position(new Vector3(mOrbRadius, 0, 0));
                             }
                         }
 
@@ -123,7 +122,7 @@ namespace Windows_Game_2010_01_23
                     }
 
                     // Check collision with player.
-                    if (is_within_distance_range(0, ORB_RADIUS, get_planar_position(), targetPosition))
+                    if (is_within_distance_range(0, mOrbRadius, get_planar_position(), targetPosition))
                     {
                         // If we have entered the level.
                         IEnumerable<Sprite> orbs = get_attached_animations();
@@ -183,13 +182,13 @@ namespace Windows_Game_2010_01_23
 
         private AnimationAttachment.Info get_orb_animation_attachment(Texture2D attack_orb, float rotation_angle_offset)
         {
-            float initVelocity = 0;
+            float initialRotation = 0;
             float minVal = float.NegativeInfinity;
             float maxVal = float.PositiveInfinity;
             // A constant rate makes each orb rotate at a steady mNormalOrbSpeed with unbounded
             // angle.
             IFunction velocityRamp = new ConstantFunction(mNormalOrbSpeed);
-            LoopingBoundedValueManager boundedValueManager = new LoopingBoundedValueManager(initVelocity, minVal, maxVal, velocityRamp);
+            LoopingBoundedValueManager boundedValueManager = new LoopingBoundedValueManager(initialRotation, minVal, maxVal, velocityRamp);
 
             RotationAnimation.Info rotationalAnimInfo = new RotationAnimation.Info(boundedValueManager);
             RotationAnimation.Info rotationAttachedAnimInfo = null;
@@ -197,7 +196,7 @@ namespace Windows_Game_2010_01_23
             AnimationAttachment.Info animAtt = new AnimationAttachment.Info(null, 0, 0, false, rotationalAnimInfo, rotationAttachedAnimInfo);
             // Captures the radius at construction time; later growth is applied through
             // set_fundamental_position.
-            float attackDist = ORB_RADIUS;
+            float attackDist = mOrbRadius;
             animAtt.set_position_relative_to_parent(attackDist, 0.0f, 0.0f);   // Pos relative to parent.
             animAtt.set_rotation_relative_to_parent(rotation_angle_offset);
             animAtt.set_scale_relative_to_parent(1.0f);

@@ -70,13 +70,13 @@ namespace Windows_Game_2010_01_23
         protected override void Setup_Animation_And_Actions(ContentManager Content)
         {
             // As of now, the character has no animation; i.e. it is the keyframe
-            Animation.Info mNoAnimInfo = new Animation.Info(0, 0, false);
-            add_animation(Animation.State.Delaying, mNoAnimInfo);
+            Animation.Info no_anim_info = new Animation.Info(0, 0, false);
+            add_animation(Animation.State.Delaying, no_anim_info);
 
             Texture2D attack_orb = Content.Load<Texture2D>("AttackOrb-Enemy");
 
             // Infinite frame duration keeps this single keyframe from ever advancing.
-            mNoAnimInfo.set_frame_duration(float.PositiveInfinity);
+            no_anim_info.set_frame_duration(float.PositiveInfinity);
             // The five attack orbs
             for (int i = 0; i < NUM_ORBS; i++)
             {
@@ -84,17 +84,17 @@ namespace Windows_Game_2010_01_23
                 float rotation_angle_offset = (float)i / (NUM_ORBS) * 2.0f * (float)Math.PI;
                 TangibleAttachment.Info orb_anim_info = get_orb_animation_attachment(attack_orb, rotation_angle_offset);
 
-                mNoAnimInfo.add_attachment(orb_anim_info);
+                no_anim_info.add_attachment(orb_anim_info);
                 mOrbs.Add(orb_anim_info);
             }
 
 
             // Every state shares the same keyframe info, so the orb attachments stay on in all of
             // them.
-            add_animation(Animation.State.Idle, mNoAnimInfo);
-            add_animation(Animation.State.Running, mNoAnimInfo);
-            add_animation(Animation.State.Countering, mNoAnimInfo);
-            add_animation(Animation.State.Dashing, mNoAnimInfo);
+            add_animation(Animation.State.Idle, no_anim_info);
+            add_animation(Animation.State.Running, no_anim_info);
+            add_animation(Animation.State.Countering, no_anim_info);
+            add_animation(Animation.State.Dashing, no_anim_info);
 
             // Only Running exists at first; the orb actions read the attached sprites, which are
             // not yet available here, so they are added later in update_AI.
@@ -207,11 +207,11 @@ namespace Windows_Game_2010_01_23
         {
             // Unbounded on both sides, so the looping manager never wraps the angle and it simply
             // keeps growing.
-            float  rotational_speed_default = 0.0f;
+            float  initial_rotation = 0.0f;
             float lower_bound = float.NegativeInfinity;
             float upper_bound = float.PositiveInfinity;
             IFunction rotation_speed = new ConstantFunction(mNormalOrbSpeed);
-            LoopingBoundedValueManager orb_speed_manager = new LoopingBoundedValueManager(rotational_speed_default, lower_bound, upper_bound, rotation_speed);
+            LoopingBoundedValueManager orb_speed_manager = new LoopingBoundedValueManager(initial_rotation, lower_bound, upper_bound, rotation_speed);
 
             RotationAnimation.Info rotation_animation_manager = new RotationAnimation.Info(orb_speed_manager);
               
@@ -580,10 +580,10 @@ namespace Windows_Game_2010_01_23
                     mTotalElapsedTime = mEndTime;
                 }
 
-                Vector3 endFrame = mMoveFunction.GetPositionByX(mSpeed.GetIntegral(mTotalElapsedTime) * entity.get_attributes().get_speed()) + mPosOffset;
-                mPrevPos = endFrame;
+                Vector3 new_position = mMoveFunction.GetPositionByX(mSpeed.GetIntegral(mTotalElapsedTime) * entity.get_attributes().get_speed()) + mPosOffset;
+                mPrevPos = new_position;
 
-                entity.set_position(endFrame);
+                entity.set_position(new_position);
 
 
 

@@ -71,17 +71,17 @@ namespace Windows_Game_2010_01_23
             public void set_duration(float seconds)
             {
                 float lower_bound = m_bounded_value_manager.get_lower_bound();
-                float upper_bounder = m_bounded_value_manager.get_upper_bound();
+                float upper_bound = m_bounded_value_manager.get_upper_bound();
                 // Sets the speed to span the range in the given time, e.g. 0 to pi in 2 s gives
                 // pi/2 per second. A zero duration instead collapses the lower bound onto the
                 // upper one.
                 if (seconds != 0)
                 {
-                    m_bounded_value_manager.set_speed((upper_bounder - lower_bound) / seconds);
+                    m_bounded_value_manager.set_speed((upper_bound - lower_bound) / seconds);
                 }
                 else
                 {
-                    m_bounded_value_manager.set_lower_bound(upper_bounder);
+                    m_bounded_value_manager.set_lower_bound(upper_bound);
                 }
             }
 

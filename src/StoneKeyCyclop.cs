@@ -50,15 +50,15 @@ namespace Windows_Game_2010_01_23
         {
             // The trigger range grows with scale: at scale 0.9 it is 350, and at scale 1.8 it is
             // 700.
-            float inverse_ratio = (get_scale() / 0.90f);
+            float scale_ratio = (get_scale() / 0.90f);
             // On a plain map the target's own position is the closest one.
-            Vector3 target_planar_position = map is WrappedMap ? (map as WrappedMap).get_closest_target_position(this, target) : target.get_position();
-            Vector2 target_position = new Vector2(target_planar_position.X, target_planar_position.Y);
+            Vector3 closest_target_position = map is WrappedMap ? (map as WrappedMap).get_closest_target_position(this, target) : target.get_position();
+            Vector2 target_position = new Vector2(closest_target_position.X, closest_target_position.Y);
 
             Action.State action_state = get_action_state();
             if ((action_state == Action.State.Idle) && is_within_distance_range(
                 0
-                , 350 * inverse_ratio
+                , 350 * scale_ratio
                 , get_planar_position()
                 , target_position))
             {

@@ -58,11 +58,11 @@ namespace Windows_Game_2010_01_23
         protected override void Setup_Animation_And_Actions(ContentManager Content)
         {
             // As of now, the character has no animation; i.e. it is the keyframe
-            Animation.Info mNoAnimInfo = new Animation.Info(0, 0, false);
-            add_animation(Animation.State.Ducking, mNoAnimInfo); // used like "Down"
+            Animation.Info no_anim_info = new Animation.Info(0, 0, false);
+            add_animation(Animation.State.Ducking, no_anim_info); // used like "Down"
 
-            add_animation(Animation.State.Idle, mNoAnimInfo);
-            add_animation(Animation.State.Delaying, mNoAnimInfo);
+            add_animation(Animation.State.Idle, no_anim_info);
+            add_animation(Animation.State.Delaying, no_anim_info);
 
             mActions = new Dictionary<Action.State, BasicActionInfoSeries>();
             mActions.Add(Action.State.Ducking, create_rebirth_action_series()); // orbs expand, and then come back in when enemy comes back

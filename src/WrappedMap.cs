@@ -244,11 +244,11 @@ namespace Windows_Game_2010_01_23
             // be drawn at several placements at once.
             foreach (SingletonWrappedMap.MapRegionInfo mapInfo in mapInfos)
             {
-                foreach (IWrappedMapObject IWrappedMapObject in mSprites)
+                foreach (IWrappedMapObject wrappedObj in mSprites)
                 {
-                    if (IWrappedMapObject.Map == mapInfo.Map)
+                    if (wrappedObj.Map == mapInfo.Map)
                     {
-                        sprite2DrawPairs.AddRange(IWrappedMapObject.Get_Sprite_And_EquivPosition_Pairs(mapInfo.RowColCoord));
+                        sprite2DrawPairs.AddRange(wrappedObj.Get_Sprite_And_EquivPosition_Pairs(mapInfo.RowColCoord));
                     }
                 }
             }
